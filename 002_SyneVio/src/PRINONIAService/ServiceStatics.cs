@@ -1,7 +1,6 @@
 using System;
 
 using SyneVio;
-using SyneVio.Properties;
 using SyneVio.Connections;
 using SyneVio.Objects;
 

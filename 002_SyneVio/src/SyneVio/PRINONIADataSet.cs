@@ -4,13 +4,8 @@ using System.Windows.Forms;
 using System.Security.Cryptography;
 using Mono.Data.SqliteClient;
 using SyneVio.Objects;
-using agsXMPP.protocol.iq.roster;
-using agsXMPP.protocol.extensions.vacationresponder;
-using agsXMPP.protocol.iq.autoresponder;
-using agsXMPP.Xml;
 using agsXMPP.Xml.Dom;
 using System.Windows.Forms.PropertyGridInternal;
-using agsXMPP.Util;
 
 namespace SyneVio
 {

@@ -3,7 +3,6 @@ using System.Text;
 using SyneVio;
 using System.Data;
 using agsXMPP.Xml.Dom;
-using agsXMPP.protocol.iq.vcard;
 using agsXMPP;
 using Mono.Data.SqliteClient;
 

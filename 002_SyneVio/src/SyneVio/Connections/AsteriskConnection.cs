@@ -162,8 +162,8 @@ namespace SyneVio.Connections
     }
 
     /// <summary>
-    /// Event data for a PeerStatus packet. The keys are looked up in lower case, and the packet
-    /// lookup is case sensitive.
+    /// Event data for a PeerStatus packet. The packet lookup is case sensitive, so the keys are
+    /// spelled as the server sends them.
     /// </summary>
     public class PeerStatusChangeEventArgs : EventArgs
     {
@@ -173,8 +173,8 @@ namespace SyneVio.Connections
 
         public PeerStatusChangeEventArgs(AsteriskPacket packet)
         {
-            Peer = packet["peer"];
-            PeerStatus = packet["peerstatus"];
+            Peer = packet["Peer"];
+            PeerStatus = packet["PeerStatus"];
             // A missing Time key reads as "", and it is stored as "-1" so that listeners get a
             // marker instead of an empty string.
             if (packet["Time"] == "")

@@ -28,9 +28,8 @@ namespace SyneVio.Connections
             set
             {
                 bool isset=false;
-                // The split uses Environment.NewLine, which is "\r\n" on Windows, the platform
-                // this targets.
-                string[] packetpieces = Regex.Split(packet, Environment.NewLine);
+                // Manager packets end their lines in "\r\n" on every platform.
+                string[] packetpieces = Regex.Split(packet, "\r\n");
                 string rebuildpacket="";
                 for (int i=0; i < packetpieces.Length; i++)
                 {
@@ -90,7 +89,7 @@ namespace SyneVio.Connections
 
         private string GetValue(string property)
         {
-            string[] packetpieces = Regex.Split(packet, Environment.NewLine);
+            string[] packetpieces = Regex.Split(packet, "\r\n");
             string theget="";
             for (int i = 0; i < packetpieces.Length; i++)
             {

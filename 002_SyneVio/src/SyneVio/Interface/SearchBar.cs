@@ -11,7 +11,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 
 using SyneVio;
-using SyneVio.UI;
 
 using SyneVio.Contacts;
 
