@@ -8,15 +8,32 @@ using SyneVio.Connections;
 namespace SyneVioExample
 {
     /// <summary>
-    /// SyneVio's example. With "host:port user secret" it signs in to an Asterisk manager, prints
-    /// every event it receives and one database round trip, then disconnects.
+    /// SyneVio's example. With no arguments it opens a search window: a skinned form holding a
+    /// search bar. With "host:port user secret" it signs in to an Asterisk manager, prints every
+    /// event it receives and one database round trip, then disconnects.
     /// </summary>
     class Program
     {
         static readonly ManualResetEvent done = new ManualResetEvent(false);
 
+        [STAThread]
         static int Main(string[] args)
         {
+            if (args.Length < 3)
+            {
+                PRINONIA.Settings.UserSettings.InitSettings();
+                SyneVio.SkinnedForm form = new SyneVio.SkinnedForm();
+                form.FormTitle.Text = "Search";
+                form.Size = new System.Drawing.Size(260, 60);
+                form.Location = new System.Drawing.Point(40, 40);
+                SyneVio.Interface.SearchBar bar = new SyneVio.Interface.SearchBar();
+                bar.Location = new System.Drawing.Point(5, 25);
+                bar.Width = 250;
+                form.Controls.Add(bar);
+                bar.BringToFront();
+                System.Windows.Forms.Application.Run(form);
+                return 0;
+            }
             string[] hostPort = args[0].Split(':');
             PRINONIAService.ServiceStatics.Connections = new ConnectionManager();
             PRINONIAService.ServiceStatics.Connections.ConnectUsername = args[1];

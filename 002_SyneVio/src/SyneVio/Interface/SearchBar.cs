@@ -450,9 +450,9 @@ namespace SyneVio.Interface
         }
 
         /// <summary>
-        /// The endpoint is passed through as given; the dial button always passes null.
+        /// The endpoint is passed through as given; the dial button and the results page pass null.
         /// </summary>
-        private void StartCall(string endpointid, string destinationname, string destinationnumber)
+        internal void StartCall(string endpointid, string destinationname, string destinationnumber)
         {
             if (searchresults.Visible) searchresults.Hide();
 
