@@ -600,7 +600,7 @@ namespace ObroVik.SmartTag
 				case 0x0020: 
 					return "Urdu";
 				case 0x0420: 
-					return "UrduIslamicRepublicPakistan";
+					return "UrduIslamicRepublicofPakistan";
 				case 0x0021: 
 					return "Indonesian";
 				case 0x0421: 
@@ -654,7 +654,7 @@ namespace ObroVik.SmartTag
 				case 0x002f: 
 					return "FYROMacedonian";
 				case 0x042f: 
-					return "FYROMacedonianFormerYugoslavRepublicMacedonia)";
+					return "FYROMacedonianFormerYugoslavRepublicMacedonia";
 				case 0x0036: 
 					return "Afrikaans";
 				case 0x0436: 

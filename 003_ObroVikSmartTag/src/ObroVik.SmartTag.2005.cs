@@ -2,8 +2,6 @@ using System;
 using System.Resources;
 using System.Reflection;
 using System.Globalization;
-using ObroVik.Forms;
-using ObroVik.MSO;
 
 namespace ObroVik.SmartTag
 {
