@@ -1,4 +1,5 @@
 using System.Linq;
+using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace PRINONIAOffice
 {

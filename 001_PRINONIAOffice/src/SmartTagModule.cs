@@ -41,7 +41,7 @@ namespace PRINONIAOffice {
 			this.stDial.Actions.Add(this.staDialDifferently);
 			this.stDial.OBDELIXTag = "dial";
 			this.stDial.DownloadURL = "http://www.prinonia.cyvato.com";
-			this.stDial.Kind = ObroVik.SmartTag.OBDELIXSmartTagKindType.Custom;
+			this.stDial.Kind = ObroVik.SmartTag.OBDELIXSmartTagKindType.ktCustom;
 			this.stDial.Recognize += new ObroVik.SmartTag.OBDELIXSmartTagRecognize_EventHandler(this.stDial_Recognize);
 			this.stDial.Caption = new ObroVik.SmartTag.OBDELIXLocalizedList();
 			this.stDial.Caption.Add(0, "PRINONIA");

@@ -21,7 +21,7 @@ namespace PRINONIA.Tests
         private readonly IContainer components = new Container();
         public readonly OBDELIXSmartTag Fruit, Code;
         public readonly OBDELIXSmartTagAction Eat, Run;
-        public readonly List<string> Events = new List<string>();
+        public readonly List<string> Seen = new List<string>();
 
         public TestModule()
         {
@@ -35,14 +35,14 @@ namespace PRINONIA.Tests
             Eat.Caption.Add(0, "Eat");
             Eat.Caption.Add(1031, "Essen");
             Fruit.Actions.Add(Eat);
-            Fruit.ActionNeeded += delegate { Events.Add("needed"); };
+            Fruit.ActionNeeded += delegate { Seen.Add("needed"); };
 
             Code = new OBDELIXSmartTag(components);
             Code.OBDELIXTag = "code";
             Code.Kind = OBDELIXSmartTagKindType.ktCustom;
             Code.Recognize += (sender, e) =>
             {
-                Events.Add("recognize " + e.Text);
+                Seen.Add("recognize " + e.Text);
                 int at = e.Text.IndexOf("X-1");
                 e.CommitProc(at + 1, 3);
                 e.CommitProc(0, 3);
@@ -52,13 +52,13 @@ namespace PRINONIA.Tests
             Run.OBDELIXTag = "run";
             Code.Actions.Add(Run);
             foreach (OBDELIXSmartTagAction action in new[] { Eat, Run })
-                action.Click += (sender, e) => Events.Add("click " + ((OBDELIXSmartTagAction)sender).OBDELIXTag + " " + e.Text + " " + e.LocaleID + " " + e.AppName);
+                action.Click += (sender, e) => Seen.Add("click " + ((OBDELIXSmartTagAction)sender).OBDELIXTag + " " + e.Text + " " + e.LocaleID + " " + e.AppName);
 
             NamespaceURI = "urn:test";
             LibraryName.Add(0, "Test library");
             LibraryName.Add(1033, "Test library (US)");
             Description.Add(0, "Finds test words");
-            OnRecognizerInitialize += (sender, app) => Events.Add("init " + app);
+            OnRecognizerInitialize += (sender, app) => Seen.Add("init " + app);
         }
 
         public override IContainer GetContainer()
@@ -126,7 +126,7 @@ namespace PRINONIA.Tests
             recognizer.Recognize("An apple, a PEAR and an Apple. Code X-1.", IF_TYPE.IF_TYPE_PARA, 0, site);
 
             Assert.Equal(new[] { "urn:test#fruit 4 5", "urn:test#fruit 25 5", "urn:test#fruit 13 4", "urn:test#code 37 3" }, site.Commits);
-            Assert.Equal("recognize An apple, a PEAR and an Apple. Code X-1.", module.Events.Single());
+            Assert.Equal("recognize An apple, a PEAR and an Apple. Code X-1.", module.Seen.Single());
 
             TestSite site2 = new TestSite();
             ((ISmartTagRecognizer2)impl).Recognize2("X-1 pear", IF_TYPE.IF_TYPE_PARA, 1033, site2, "Word", null);
@@ -147,7 +147,7 @@ namespace PRINONIA.Tests
             Assert.Equal("Finds test words", recognizer.get_Desc(1033));
             Assert.Equal(typeof(TestRecognizer).FullName, recognizer.ProgId);
             ((ISmartTagRecognizer2)impl).SmartTagInitialize("Excel");
-            Assert.Equal("init Excel", ((TestModule)impl.SmartTagModule).Events.Single());
+            Assert.Equal("init Excel", ((TestModule)impl.SmartTagModule).Seen.Single());
         }
 
         [Fact]
@@ -159,7 +159,7 @@ namespace PRINONIA.Tests
             ISmartTagAction action = impl;
 
             Assert.Equal(1, action.get_VerbCount("urn:test#fruit"));
-            Assert.Equal("needed", module.Events.Single());
+            Assert.Equal("needed", module.Seen.Single());
             Assert.Equal(0, action.get_VerbCount("urn:test#none"));
             Assert.Equal(101, action.get_VerbID("urn:test#fruit", 1));
             Assert.Equal(201, action.get_VerbID("urn:test#code", 1));
@@ -172,7 +172,7 @@ namespace PRINONIA.Tests
             action.InvokeVerb(201, "Word", null, null, "X-1", "");
             ((ISmartTagAction2)impl).InvokeVerb2(101, "Excel", null, null, "apple", "R1C1", 1031);
 
-            Assert.Equal(new[] { "needed", "click run X-1 0 Word", "click eat apple 1031 Excel" }, module.Events);
+            Assert.Equal(new[] { "needed", "click run X-1 0 Word", "click eat apple 1031 Excel" }, module.Seen);
         }
 
         [Fact]

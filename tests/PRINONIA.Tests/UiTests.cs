@@ -123,11 +123,10 @@ namespace PRINONIA.Tests
             try
             {
                 Helper.Dial(number, "Ann \"A\"", true);
-                Helper.Dial(number + "1", "", false);
-                Helper.StartPRINONIA();
-
                 WaitFor(() => Logged("/dial \"" + number + "\" /destname \"Ann A\" /prompt"));
+                Helper.Dial(number + "1", "", false);
                 WaitFor(() => Logged("/dial \"" + number + "1\""));
+                Helper.StartPRINONIA();
                 WaitFor(() => File.Exists(ClientPid));
             }
             finally
