@@ -177,5 +177,26 @@ namespace PRINONIA.Tests
                 Assert.False(form.resizing);
             }
         }
+
+        [Fact]
+        public void TitleClickOpensTheMenuAndNotifiersOnlyMove()
+        {
+            using (SkinnedForm form = new SkinnedForm())
+            {
+                form.FormMenu.Items.Add("Settings");
+                form.Show();
+                Raise(form.FormTitle, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 3, 3, 0));
+                Raise(form, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 3, 3, 0));
+                Pump(() => form.FormMenu.Visible);
+                form.FormMenu.Close();
+            }
+            using (NotifierBase notifier = new NotifierBase())
+            {
+                notifier.Show();
+                Raise(notifier, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, notifier.Width - 2, notifier.Height - 2, 0));
+                Assert.False(notifier.resizing);
+                Assert.True(notifier.dragging);
+            }
+        }
     }
 }
