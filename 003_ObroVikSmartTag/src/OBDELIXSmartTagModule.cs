@@ -122,10 +122,8 @@ namespace ObroVik.SmartTag
                 if (instance.UseShim)
                     return;
             }
-            using (OBDELIXRegistry.CurrentUser.CreateKey(KeyName("Recognizers", recognizer)))
-            using (OBDELIXRegistry.CurrentUser.CreateKey(KeyName("Actions", action)))
-            {
-            }
+            Registry.CurrentUser.CreateSubKey(KeyName("Recognizers", recognizer)).Close();
+            Registry.CurrentUser.CreateSubKey(KeyName("Actions", action)).Close();
         }
 
         public static void OBDELIXSmartTagUnregister(Type module, Type recognizer, Type action)

@@ -29,11 +29,12 @@ namespace PRINONIA
     class Program
     {
         static readonly string folder = AppDomain.CurrentDomain.BaseDirectory;
+        static readonly object logLock = new object();
 
         internal static void Log(string line)
         {
             Console.WriteLine(line);
-            lock (folder)
+            lock (logLock)
                 File.AppendAllText(Path.Combine(folder, "PRINONIA.log"), line + Environment.NewLine);
         }
 

@@ -56,16 +56,13 @@ namespace SyneVio.Contacts
             }
 
             DataTable cards = new DataTable();
+            cards.Columns.Add("card");
             DataRow row = null;
             foreach (DataRow property in properties.Rows)
             {
                 string name = property["name"].ToString();
                 if (row == null || !row["card"].Equals(property["card"].ToString()))
-                {
-                    if (cards.Columns.Count == 0)
-                        cards.Columns.Add("card");
                     row = cards.Rows.Add(property["card"].ToString());
-                }
                 if (!cards.Columns.Contains(name))
                     cards.Columns.Add(name);
                 row[name] = property["value"];
