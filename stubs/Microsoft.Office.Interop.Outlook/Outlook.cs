@@ -1,9 +1,10 @@
 // Stand-in for Outlook (a host program that cannot run here) and its interop assembly. It is one
 // running Outlook per process, as COM gives every caller the same instance: its Contacts folder is
 // read from the CSV file named by the environment variable OUTLOOK_CONTACTS (the header names
-// ContactItem properties; a blank cell is a property that is not set). No variable or no file gives
-// an empty folder. The host can select items in the explorer, Display() opens an inspector, and
-// Save() adds or changes a folder item; each raises the event Outlook raises for it.
+// ContactItem properties, and a column this stand-in has no property for is skipped; a blank cell
+// is a property that is not set). No variable or no file gives an empty folder. The host can select
+// items in the explorer, Display() opens an inspector, and Save() adds or changes a folder item;
+// each raises the event Outlook raises for it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -90,7 +91,7 @@ namespace Microsoft.Office.Interop.Outlook
                 string[] cells = SplitCsv(lines[i]);
                 ContactItem contact = new ContactItem();
                 for (int c = 0; c < header.Length && c < cells.Length; c++)
-                    if (cells[c] != "")
+                    if (cells[c] != "" && typeof(ContactItem).GetProperty(header[c]) != null)
                         typeof(ContactItem).GetProperty(header[c]).SetValue(contact, cells[c], null);
                 items.Add(contact);
             }
