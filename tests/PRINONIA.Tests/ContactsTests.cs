@@ -34,8 +34,8 @@ namespace PRINONIA.Tests
             string a = Unique("A"), b = Unique("B");
             ServiceStatics.Data.SetContactData("stale", "prinonia", "Outlook", "Stale Entry", "555 9999");
             Environment.SetEnvironmentVariable("OUTLOOK_CONTACTS", WriteCsv(
-                "EntryID,FileAs,BusinessTelephoneNumber,MobileTelephoneNumber,HomeTelephoneNumber\n" +
-                a + ",\"Example, Ann\",555 0100,555 0101,\n" + b + ",Bob Builder,,,555 0200\n"));
+                "EntryID,FileAs,BusinessTelephoneNumber,MobileTelephoneNumber,HomeTelephoneNumber,Email1Address\n" +
+                a + ",\"Example, Ann\",555 0100,555 0101,,ann@example.org\n" + b + ",Bob Builder,,,555 0200,\n"));
 
             Assembly.Load("Spider").GetType("Spider.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static)
                 .Invoke(null, new object[] { new string[0] });
@@ -65,9 +65,13 @@ namespace PRINONIA.Tests
                 ContactManager manager = new ContactManager();
                 int loaded = 0;
                 manager.OnContactsLoaded += delegate { loaded++; };
-                manager.GenerateData();
-                manager.GenerateData();
+                var output = new StringWriter();
+                var oldOut = Console.Out;
+                Console.SetOut(output);
+                try { manager.GenerateData(); manager.GenerateData(); }
+                finally { Console.SetOut(oldOut); }
 
+                Assert.DoesNotContain("Exception", output.ToString());
                 Assert.Equal(2, loaded);
                 Assert.True(manager.ContactsLoaded);
                 Assert.Equal(new[] { "t|Tina Bird|555 0300", "t|Tina Bird|555 0301", "t|Tom Bird|555 0400" }, Entries("Thunderbird"));

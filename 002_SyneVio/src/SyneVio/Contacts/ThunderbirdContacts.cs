@@ -57,6 +57,8 @@ namespace SyneVio.Contacts
 
             DataTable cards = new DataTable();
             cards.Columns.Add("card");
+            foreach (string field in PhoneFields)
+                cards.Columns.Add(field);
             DataRow row = null;
             foreach (DataRow property in properties.Rows)
             {
