@@ -32,9 +32,10 @@ namespace PRINONIA.Tests
         [Fact]
         public void NamesIgnoreCaseAndAbsentNamesAreNull()
         {
-            var a = new Arguments(new[] { "/INSTALL", "/InstDir:C:\\x" });
+            var a = new Arguments(new[] { "/INSTALL", "/InstDir:C:\\x", "-target", "D:\\Program Files\\y" });
             Assert.Equal("true", a["install"]);
             Assert.Equal("C:\\x", a["instdir"]);
+            Assert.Equal("D:\\Program Files\\y", a["target"]);
             Assert.Null(a["uninstall"]);
         }
     }

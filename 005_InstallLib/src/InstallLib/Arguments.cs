@@ -16,10 +16,11 @@ namespace InstallLib
         public Arguments(string[] Args)
         {
             Parameters = new StringDictionary();
-            // Splits at a leading -, -- or /, and at = or :, into at most 3 parts. A leading
-            // marker yields an empty first part. For example, "/param3:x" gives "", "param3", "x",
-            // "-p" gives "", "p", and "value" gives one part.
-            Regex Spliter = new Regex(@"^-{1,2}|^/|=|:",
+            // Splits at a leading -, -- or /, and at the first = or : after the name that follows
+            // it, into at most 3 parts. A leading marker yields an empty first part. For example,
+            // "/param3:x" gives "", "param3", "x", "-p" gives "", "p", and "value" or "C:\dir"
+            // gives one part.
+            Regex Spliter = new Regex(@"^-{1,2}|^/|(?<=^(?:-{1,2}|/)[^=:]+)[=:]",
                 RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
             // Strips one optional quote, single or double, from each end, so "'--=nice=--'"
