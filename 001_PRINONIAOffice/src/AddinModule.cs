@@ -497,9 +497,8 @@ namespace PRINONIAOffice
 
         private void AddButton(object passed, string displayname, string name, string number, bool contextmenu)
         {
-            // Only null numbers are skipped. An empty string still adds an entry with nothing
-            // after the separator.
-            if (number != null)
+            // Numbers that are not set, null or empty, are skipped.
+            if (!string.IsNullOrEmpty(number))
             {
                 OBDELIXCommandBarDropDownList cl = (OBDELIXCommandBarDropDownList)passed;
                 // Each entry is "label - number". HandleClick splits on the first "-", so any "-"

@@ -24,6 +24,7 @@ namespace PRINONIAOffice
                 // Falls back to the default install folder when the key exists but has no Path
                 // value.
                 appPath = Path.Combine(reg.GetValue("Path", "C:\\Program Files\\Cyvato\\PRINONIA").ToString(), "PRINONIA.exe");
+                reg.Close();
             }
             catch { } // just be quiet because we don't want error handling running when we don't have PRINONIA installed
         }

@@ -63,6 +63,7 @@ namespace PRINONIA.Tests
                 OBDELIXCommandBarDropDownList list = List<OBDELIXOlExplorerCommandBar>(module);
                 OBDELIXCommandBarPopup popup = Bar<OBDELIXOlExplorerCommandBar>(module).Controls.OfType<OBDELIXCommandBarPopup>().Single();
 
+                Contact(outlook, "E1").HomeTelephoneNumber = "";
                 outlook.ActiveExplorer().Select(Contact(outlook, "E1"));
 
                 Assert.Equal(new[] { "Business - 555 0100", "Mobile - 555 0101" }, list.Items);
@@ -88,6 +89,7 @@ namespace PRINONIA.Tests
             WithAddin("E3,Nobody Home,,,\nE4,Bob Builder,,,555 0200\n", (module, outlook) =>
             {
                 OBDELIXCommandBarDropDownList list = List<OBDELIXOlInspectorCommandBar>(module);
+                Contact(outlook, "E3").MobileTelephoneNumber = "";
                 Contact(outlook, "E3").Display();
                 Assert.Empty(list.Items);
                 Assert.False(list.Enabled);
