@@ -46,6 +46,13 @@ namespace PRINONIA.Tests
             return sb.ToString();
         }
 
+        /// <summary>Drops the connection with a reset instead of a close.</summary>
+        public void Reset()
+        {
+            server.LingerState = new LingerOption(true, 0);
+            server.Close();
+        }
+
         public void Dispose()
         {
             server.Close();
@@ -62,7 +69,8 @@ namespace PRINONIA.Tests
             ServiceStatics.Connections.ConnectUsername = "admin";
             ServiceStatics.Connections.ConnectPassword = secret;
             AsteriskConnection connection = new AsteriskConnection(peer.Client);
-            connection.OnAuthenticated += delegate { authenticated.Set(); };
+            if (authenticated != null)
+                connection.OnAuthenticated += delegate { authenticated.Set(); };
             peer.Send("Asterisk Call Manager/1.1\r\n");
             return connection;
         }
@@ -78,6 +86,29 @@ namespace PRINONIA.Tests
                 peer.Send("Response: Success\r\nMessage: Authentication accepted\r\n\r\n");
                 Assert.True(authenticated.WaitOne(5000));
                 Assert.True(connection.Authenticated);
+            }
+        }
+
+        [Fact]
+        public void ConnectionWithoutHandlersKeepsReadingUntilThePeerResets()
+        {
+            using (TestPeer peer = new TestPeer())
+            {
+                AsteriskConnection c = SignIn(peer, "s3cret", null);
+                var started = new ManualResetEvent(false);
+                var disconnected = new ManualResetEvent(false);
+                c.OnChannelStarted += delegate { started.Set(); };
+                c.OnDisconnected += delegate { disconnected.Set(); };
+                peer.Read();
+                peer.Send("Response: Success\r\n\r\n");
+                peer.Send("Message: Mailbox Message Count\r\nMailbox: 100@default\r\nNew: 1\r\nOld: 0\r\n\r\n");
+                peer.Send("Response: Error\r\nMessage: Database entry not found\r\n\r\n");
+                peer.Send("Event: Newchannel\r\nChannel: SIP/100-01\r\n\r\n");
+                Assert.True(started.WaitOne(5000));
+                Assert.True(c.Authenticated);
+
+                peer.Reset();
+                Assert.True(disconnected.WaitOne(5000));
             }
         }
 
@@ -106,7 +137,7 @@ namespace PRINONIA.Tests
                 var authenticated = new ManualResetEvent(false);
                 AsteriskConnection c = SignIn(peer, "s3cret", authenticated);
                 var seen = new List<string>();
-                var all = new CountdownEvent(14);
+                var all = new CountdownEvent(17);
                 Action<string> got = text => { lock (seen) seen.Add(text); all.Signal(); };
                 c.OnChannelStarted += (s, e) => got("start " + e.Channel + " " + e.ChannelID + " " + e.CallerIDName);
                 c.OnChannelStateChange += (s, e) => got("state " + e.Channel + " " + e.ChannelState);
@@ -141,13 +172,17 @@ namespace PRINONIA.Tests
                 peer.Send("Event: DBGetResponse\r\nFamily: f\r\nKey: k\r\nVal: v\r\n\r\n");
                 peer.Send("Response: Error\r\nMessage: Database entry not found\r\nFamily: f\r\n\r\n");
                 peer.Send("Message: Mailbox Message Count\r\nMailbox: 100@default\r\nNew: 4\r\nOld: x\r\n\r\n");
+                peer.Send("Event: Link\r\nChannel1: Local/100\r\nChannel2: SIP/200-02\r\n\r\n");
+                peer.Send("Event: Newexten\r\nChannel: Local/100\r\nExtension: 201\r\nApplication: Dial\r\n\r\n");
+                peer.Send("Event: NewCallerid\r\nChannel: Local/100\r\nCallerIDNum: 556\r\n\r\n");
 
                 Assert.True(all.Wait(5000));
                 Assert.Equal(new[] {
                     "start SIP/100 SIP/100-0000a1 Ann", "state SIP/100-0000a1 5", "hangup SIP/100 Normal Clearing",
                     "dial SIP/100 SIP/200 2.2", "link SIP/100 SIP/200", "exten SIP/100 200 Dial", "callerid SIP/100 555",
                     "peer SIP/100 Registered -1", "cdr 100 200 42 ANSWERED", "mwi 100@default 1 2 3", "park ParkedCall 701 SIP/100-01",
-                    "db False f/k=v", "db True f/=", "count 100@default 4 -1" }, seen);
+                    "db False f/k=v", "db False f/=", "count 100@default 4 -1",
+                    "link Local/100 SIP/200", "exten Local/100 201 Dial", "callerid Local/100 556" }, seen);
             }
         }
 
@@ -163,7 +198,7 @@ namespace PRINONIA.Tests
                 Assert.True(authenticated.WaitOne(5000));
 
                 c.GetVariable(" Family ", "key");
-                Assert.Equal("ActionID: Family/key\r\nAction: DBGet\r\nFamily: Family\r\nKey: key\r\n\r\n", peer.Read());
+                Assert.Equal("ActionID: family/key\r\nAction: DBGet\r\nFamily: family\r\nKey: key\r\n\r\n", peer.Read());
                 c.SetDatabaseVariable("Family", "key", "v\r\nAction: Logoff");
                 Assert.Equal("ActionID: family/key\r\nAction: DBPut\r\nFamily: family\r\nKey: key\r\nVal: vAction: Logoff\r\n\r\n", peer.Read());
                 c.SetDatabaseVariable("Family", "key", "");

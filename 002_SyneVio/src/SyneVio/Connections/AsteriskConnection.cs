@@ -44,8 +44,8 @@ namespace SyneVio.Connections
     }
 
     /// <summary>
-    /// Event data for a NewCallerid packet. Unlike CallStartedEventArgs, the channel name is
-    /// trimmed without a check for "-".
+    /// Event data for a NewCallerid packet. As in CallStartedEventArgs, only a channel name that
+    /// contains "-" is trimmed.
     /// </summary>
     public class NewcalleridEventArgs : EventArgs
     {
@@ -62,9 +62,8 @@ namespace SyneVio.Connections
             UniqueID = packet["Uniqueid"];
             Privilege = packet["Privilege"];
             Channel = packet["Channel"];
-            // If the name has no "-", LastIndexOf returns -1 and Substring throws. That exception
-            // reaches the catch in OnDataReceived, which drops the connection.
-            Channel = Channel.Substring(0, Channel.LastIndexOf("-"));
+            if (Channel.Contains("-"))
+                Channel = Channel.Substring(0, Channel.LastIndexOf("-"));
             ChannelID = packet["Channel"];
             CallerIDNum = packet["CallerIDNum"];
             CallerIDName = packet["CallerIDName"];
@@ -74,7 +73,7 @@ namespace SyneVio.Connections
 
     /// <summary>
     /// Event data for a Link packet that joins two channels. Each channel keeps a trimmed name and
-    /// its full ID.
+    /// its full ID; a name without "-" is kept whole.
     /// </summary>
     public class LinkEventArgs : EventArgs
     {
@@ -94,11 +93,12 @@ namespace SyneVio.Connections
             UniqueID2 = packet["Uniqueid2"];
             Privilege = packet["Privilege"];
             Channel1 = packet["Channel1"];
-            // This throws when Channel1 or Channel2 has no "-", just as in NewcalleridEventArgs.
-            Channel1 = Channel1.Substring(0, Channel1.LastIndexOf("-"));
+            if (Channel1.Contains("-"))
+                Channel1 = Channel1.Substring(0, Channel1.LastIndexOf("-"));
             Channel1ID = packet["Channel1"];
             Channel2 = packet["Channel2"];
-            Channel2 = Channel2.Substring(0, Channel2.LastIndexOf("-"));
+            if (Channel2.Contains("-"))
+                Channel2 = Channel2.Substring(0, Channel2.LastIndexOf("-"));
             Channel2ID = packet["Channel2"];
             CallerID1 = packet["CallerID1"];
             CallerID2 = packet["CallerID2"];
@@ -234,8 +234,9 @@ namespace SyneVio.Connections
         {
             UniqueID = packet["Uniqueid"];
             Channel = packet["Channel"];
-            // This throws when the channel has no "-", just as in NewcalleridEventArgs.
-            Channel =Channel.Substring(0, Channel.LastIndexOf("-"));
+            // A channel name without "-" is kept whole, as in NewcalleridEventArgs.
+            if (Channel.Contains("-"))
+                Channel =Channel.Substring(0, Channel.LastIndexOf("-"));
             Extension = packet["Extension"];
             Priority = packet["Priority"];
             Context = packet["Context"];
@@ -479,6 +480,7 @@ namespace SyneVio.Connections
             catch (SocketException se)
             {
                 PRINONIAService.ServiceStatics.DebugOut("AsteriskConnection_WaitForData", se.Message);
+                this.Disconnect("The connection to the server was lost.");
             }
         }
 
@@ -570,6 +572,7 @@ namespace SyneVio.Connections
                 {
                     PRINONIAService.ServiceStatics.DebugOut("AsteriskListener", "Unknown error " + e.ErrorCode);
                 }
+                this.Disconnect("The connection to the server was lost.");
             }
             catch (Exception exc)
             {
@@ -607,11 +610,9 @@ namespace SyneVio.Connections
             }
             else if (apacket["Response"] == "Success")
             {
-                // Authenticated is set only when a handler is attached, so with no handler, later
-                // packets still come through this method.
+                Authenticated = true;
                 if (OnAuthenticated != null)
                 {
-                    Authenticated = true;
                     OnAuthenticated(this, EventArgs.Empty);
                 }
             }
@@ -643,9 +644,10 @@ namespace SyneVio.Connections
                     break;
                 case "Mailbox Message Count":
                     MailBoxCountEventArgs e = new MailBoxCountEventArgs(apacket);
-                    // This is called without a null check. With no handler, it throws, and the
-                    // connection is dropped.
-                    OnMailBoxCount(this, e);
+                    if (OnMailBoxCount != null)
+                    {
+                        OnMailBoxCount(this, e);
+                    }
                     break;
             }
 
@@ -655,9 +657,10 @@ namespace SyneVio.Connections
                     switch(apacket["Message"])
                     {
                         case "Database entry not found":
-                            // The sender here is null, unlike the DBGetResponse case. There is
-                            // also no null check, so with no handler the connection is dropped.
-                            OnDBGetResponse(null, new DbGetResponseEventArgs(apacket));
+                            if (OnDBGetResponse != null)
+                            {
+                                OnDBGetResponse(this, new DbGetResponseEventArgs(apacket));
+                            }
                             break;
                     }
                     break;
@@ -804,7 +807,7 @@ namespace SyneVio.Connections
         /// </summary>
         public void GetVariable(string family, string key)
         {
-            family = HeaderValue(family.Trim());
+            family = HeaderValue(family.Trim().ToLower());
             key = HeaderValue(key);
             string line = "ActionID: " + family + "/" + key + "\r\n" +
             "Action: DBGet\r\nFamily: " + family + "\r\nKey: " + key + "\r\n\r\n";
@@ -813,7 +816,7 @@ namespace SyneVio.Connections
 
         /// <summary>
         /// An empty or null value deletes the key with DBDel. Otherwise the value is stored with
-        /// DBPut. The family is lower-cased here, but GetVariable does not lower-case it.
+        /// DBPut. The family is lower-cased here, as in GetVariable.
         /// </summary>
         public void SetDatabaseVariable(string family, string key, string val)
         {
