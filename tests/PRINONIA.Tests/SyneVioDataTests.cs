@@ -94,6 +94,9 @@ namespace PRINONIA.Tests
             Assert.Equal(name, Statics.Data.GetConnectionSetting(id, "name"));
             Statics.Data.SetConnectionSetting(id, "type", "sip");
             Assert.Equal("sip", Statics.Data.GetConnectionSetting(id, "type"));
+            Statics.Data.SetConnectionSetting(id, "host", "pbx1");
+            Statics.Data.SetConnectionSetting(id, "host", "pbx2");
+            Assert.Equal("pbx2", Statics.Data.GetConnectionSetting(id, "host"));
             Assert.Equal("fallback", Statics.Data.GetConnectionSetting(id, Unique("missing"), "fallback"));
             Assert.Equal("fallback", Statics.Data.GetSetting(Unique("missing"), "fallback"));
         }

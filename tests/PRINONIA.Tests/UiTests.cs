@@ -116,6 +116,8 @@ namespace PRINONIA.Tests
         [Fact]
         public void HelperStartsTheRegisteredClient()
         {
+            Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree("SOFTWARE\\Cyvato\\PRINONIA", false);
+            Assert.Equal("C:\\Program Files\\Cyvato\\PRINONIA", Helper.AppFolder);
             RunClient("/register");
             Assert.Equal(Path.Combine(ClientFolder.TrimEnd('/'), "PRINONIA.exe"), Helper.AppPath);
             string number = Unique("555 ");
@@ -185,10 +187,22 @@ namespace PRINONIA.Tests
             {
                 form.FormMenu.Items.Add("Settings");
                 form.Show();
+                Assert.Equal(Path.GetDirectoryName(typeof(SkinnedForm).Assembly.Location) + Path.DirectorySeparatorChar, form.LocalBasePath);
                 Raise(form.FormTitle, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 3, 3, 0));
                 Raise(form, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 3, 3, 0));
                 Pump(() => form.FormMenu.Visible);
                 form.FormMenu.Close();
+                Pump(() => !form.FormMenu.Visible);
+
+                // A drag that starts on the title, then a plain click on the form: no menu.
+                Raise(form.FormTitle, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 3, 3, 0));
+                Raise(form, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, 30, 3, 0));
+                Raise(form, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 30, 3, 0));
+                Raise(form, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 40, 60, 0));
+                Raise(form, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 40, 60, 0));
+                for (int i = 0; i < 10; i++)
+                    Application.DoEvents();
+                Assert.False(form.FormMenu.Visible);
             }
             using (NotifierBase notifier = new NotifierBase())
             {

@@ -207,8 +207,8 @@ namespace SyneVio
                 {
                     object result = null;
                     // "name" and "type" are the only values spliced into SQL, and they are read
-                    // from connections. Any other name is read from settings, matching settingid
-                    // to connectionid.
+                    // from connections. Any other name is read from connectionsettings, where
+                    // SetConnectionSetting writes it.
                     switch (settingname)
                     {
                         case "name":
@@ -219,8 +219,8 @@ namespace SyneVio
                             result = command.ExecuteScalar();
                             break;
                         default:
-                            command.CommandText = "select value from settings where settingid=@settingid and name=@settingname";
-                            command.Parameters.Add("@settingid", connectionid);
+                            command.CommandText = "select value from connectionsettings where connectionid=@connectionid and name=@settingname";
+                            command.Parameters.Add("@connectionid", connectionid);
                             command.Parameters.Add("@settingname", settingname);
 
                             result = command.ExecuteScalar();

@@ -14,9 +14,11 @@ namespace SyneVio
         {
           get
           {
-              // Reads the install path from HKLM and falls back to the default folder. If the key
-              // is missing, OpenSubKey returns null and this throws.
+              // Reads the install path from HKLM and falls back to the default folder, also when
+              // the key is missing.
               RegistryKey prinoniaLogKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Cyvato\\PRINONIA");
+              if (prinoniaLogKey == null)
+                  return "C:\\Program Files\\Cyvato\\PRINONIA";
               string reglog = prinoniaLogKey.GetValue("Path", "C:\\Program Files\\Cyvato\\PRINONIA").ToString();
               prinoniaLogKey.Close();
               return reglog;
@@ -31,6 +33,8 @@ namespace SyneVio
             get
             {
                 RegistryKey prinoniaLogKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Cyvato\\PRINONIA");
+                if (prinoniaLogKey == null)
+                    return System.IO.Path.Combine("C:\\Program Files\\Cyvato\\PRINONIA", "PRINONIA.exe");
                 string reglog = System.IO.Path.Combine(prinoniaLogKey.GetValue("Path", "C:\\Program Files\\Cyvato\\PRINONIA").ToString(), "PRINONIA.exe");
                 prinoniaLogKey.Close();
                 return reglog;

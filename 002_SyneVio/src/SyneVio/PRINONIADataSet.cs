@@ -126,7 +126,7 @@ namespace SyneVio
                     //we have to insert properties
                     lock (dbconnection)
                     {
-                        cmd.CommandText = "insert into settings (connectionid, name, value) values(@connectionid, @name, @value)";
+                        cmd.CommandText = "insert into connectionsettings (connectionid, name, value) values(@connectionid, @name, @value)";
                         cmd.Parameters.Add("@connectionid", connectionid);
                         cmd.Parameters.Add("@name", propertyname);
                         cmd.Parameters.Add("@value", propertyvalue);

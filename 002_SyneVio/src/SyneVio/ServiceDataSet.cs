@@ -315,6 +315,7 @@ namespace SyneVio
 
 		public int CallRecordAdd(string serverid, string servername, string name, string destination, string duration, string direction, string notes)
 		{
+			int id;
 			lock (dbconnection)
 			{
 				string sql = "insert into callrecords (serverid, address, [name], number, duration, disposition, notes, [timestamp]) ";
@@ -333,6 +334,7 @@ namespace SyneVio
 					object obj = command.ExecuteScalar();
 					SyneVio.Objects.CallRecord rec = new SyneVio.Objects.CallRecord();
 					rec.Id = obj.ToString();
+					id = int.Parse(rec.Id);
 					rec.Name = name;
 					rec.Number = destination;
 					rec.Duration = int.Parse(duration);
@@ -344,7 +346,7 @@ namespace SyneVio
 					PRINONIAService.ServiceStatics.Connections.Send(iq);
 				}
 			}
-			return -1;
+			return id;
 		}
 
 		public void DebugOut(string address, string data)
@@ -353,7 +355,7 @@ namespace SyneVio
 			{
 				lock (dbconnection)
 				{
-					using (SqliteCommand command = new SqliteCommand("insert into log (address, output) values(?address, ?output)", dbconnection))
+					using (SqliteCommand command = new SqliteCommand("insert into log (address, output) values(:address, :output)", dbconnection))
 					{
 						command.Parameters.Add(":address", address);
 						command.Parameters.Add(":output", data);
@@ -425,10 +427,10 @@ namespace SyneVio
 			lock (dbconnection)
 			{
 				PRINONIAService.ServiceStatics.DebugOut("prinonia@service.example", "Retrieving mobile \"" + deviceid + "\" for " + address);
-				using (SqliteCommand command = new SqliteCommand("select deviceid, number, connectedaction, connectedtimeout, disconnectedaction, disconnectedtimeout from mobiles where address=@address and deviceid=:deviceid", dbconnection))
+				using (SqliteCommand command = new SqliteCommand("select deviceid, number, connectedaction, connectedtimeout, disconnectedaction, disconnectedtimeout from mobiles where address=:address and deviceid=:deviceid", dbconnection))
 				{
-					command.Parameters.Add("?address", address);
-					command.Parameters.Add("?deviceid", deviceid);
+					command.Parameters.Add(":address", address);
+					command.Parameters.Add(":deviceid", deviceid);
 					SqliteDataReader reader = command.ExecuteReader();
 					SyneVio.Objects.MobileDevice d = null;
 					if (reader.Read())
@@ -473,7 +475,7 @@ namespace SyneVio
 				{
 					lock (dbconnection)
 					{
-						command.CommandText = "update mobiles set [name]=?name, number=?number, connectedaction=?connectedaction, connectedtimeout=?connectedtimeout, disconnectedaction=?disconnectedaction, disconnectedtimeout=?disconnectedtimeout where address=?address and deviceid=?deviceid";
+						command.CommandText = "update mobiles set [name]=:name, number=:number, connectedaction=:connectedaction, connectedtimeout=:connectedtimeout, disconnectedaction=:disconnectedaction, disconnectedtimeout=:disconnectedtimeout where address=:address and deviceid=:deviceid";
 						command.ExecuteNonQuery();
 					}
 				}
@@ -552,7 +554,7 @@ namespace SyneVio
 					command.Parameters.Add(":owned", owned ? 1 : 0);
 					command.Parameters.Add(":priority", priority);
 					command.Parameters.Add(":name", name);
-					if (obj == null)
+					if (obj == null && !delete)
 					{
 						command.CommandText = "insert into endpoints (endpointid, serverid, address, channel, owned, priority, [name]) values(0, 0, :address, :channel, :owned, :priority, :name)";
 						command.ExecuteNonQuery();

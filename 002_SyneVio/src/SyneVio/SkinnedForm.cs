@@ -79,11 +79,9 @@ public class SkinnedForm : Form
 
             FormMenu.ShowImageMargin = false;
             FormMenu.ShowCheckMargin = false;
-            // Reduces the module path to its folder, keeping the trailing separator. The second
-            // cut uses '/', and if no '/' is present it shortens the path to an empty string.
+            // Reduces the module path to its folder, keeping the trailing separator, '\\' or '/'.
             LocalBasePath = System.Reflection.Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName;
-            LocalBasePath = LocalBasePath.Substring(0, LocalBasePath.LastIndexOf("\\") + 1);
-            LocalBasePath = LocalBasePath.Substring(0, LocalBasePath.LastIndexOf("/") + 1);
+            LocalBasePath = LocalBasePath.Substring(0, LocalBasePath.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
 
             FormTitle.Size = new Size(50, 20);
             FormTitle.Font = new Font("Microsoft Sans Serif", 10, FontStyle.Bold);
@@ -316,6 +314,7 @@ public class SkinnedForm : Form
                         this.VerifyInScreenBounds();
                     }
                     formmoved = false;
+                    formtitleclicked = false;
                 }
             }
         }
@@ -441,8 +440,8 @@ public class SkinnedForm : Form
             else
             {
                 memG.DrawImage(bmpSkin, new Rectangle(0, 0, Width, 27), new Rectangle(70, 2, 5, 23), GraphicsUnit.Pixel);
-                // The source rectangle has zero width.
-                memG.DrawImage(bmpSkin, new Rectangle(73, 0, Width - 73 - 130, 27), new Rectangle(73, 0, 0, 27), GraphicsUnit.Pixel);
+                // Stretches a one-pixel-wide column of the skin across the middle of the title.
+                memG.DrawImage(bmpSkin, new Rectangle(73, 0, Width - 73 - 130, 27), new Rectangle(73, 0, 1, 27), GraphicsUnit.Pixel);
             }
             skinmenuTexture.Dispose();
             bmpSkinMenu.Dispose();

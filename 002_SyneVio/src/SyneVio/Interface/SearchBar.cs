@@ -115,6 +115,8 @@ namespace SyneVio.Interface
             searchresults.KeyPress += new KeyPressEventHandler(tbSearch_KeyPress);
 
             Resize += new EventHandler(SearchBar_Resize);
+            this.AllowDrop = true;
+            this.DragEnter += delegate(object sender, DragEventArgs e) { e.Effect = DragDropEffects.Copy; };
             this.DragDrop += new DragEventHandler(SearchBar_DragDrop);
             this.ParentChanged += new EventHandler(SearchBar_ParentChanged);
             this.MouseMove += new MouseEventHandler(SearchBar_MouseMove);
@@ -324,7 +326,7 @@ namespace SyneVio.Interface
             {
                 // Each change queues its own lookup, so several lookups can be in flight while the
                 // user types.
-                System.Threading.ThreadPool.QueueUserWorkItem(new WaitCallback(RenderMatches));
+                System.Threading.ThreadPool.QueueUserWorkItem(new WaitCallback(RenderMatches), tbSearch.Text);
             }
 
             if (tbSearch.Text == "")
@@ -352,17 +354,18 @@ namespace SyneVio.Interface
 
         /// <summary>
         /// Runs on a thread-pool thread so the contact lookup and HTML building stay off the UI
-        /// thread. The finished HTML is handed back through BeginInvoke, because the results
-        /// browser may only be touched on the UI thread.
+        /// thread; text is the search text as it was typed. The finished HTML is handed back
+        /// through BeginInvoke, because the results browser may only be touched on the UI thread,
+        /// and is dropped there when the text has changed since.
         /// </summary>
-        private void RenderMatches(object unused)
+        private void RenderMatches(object text)
         {
 
             string HTMLPass;
 
             string ItemHTML;
 
-            DataTable contacts = PRINONIAService.ServiceStatics.Data.ContactsGet(tbSearch.Text);
+            DataTable contacts = PRINONIAService.ServiceStatics.Data.ContactsGet((string)text);
 
             HTMLPass = "";
 
@@ -394,7 +397,7 @@ namespace SyneVio.Interface
             }
 
 
-            this.BeginInvoke((MethodInvoker)delegate { RenderMatchesSafely(HTMLPass); });
+            this.BeginInvoke((MethodInvoker)delegate { if ((string)text == tbSearch.Text) RenderMatchesSafely(HTMLPass); });
         }
 
         /// <summary>
