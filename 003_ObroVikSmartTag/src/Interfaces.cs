@@ -166,11 +166,10 @@ namespace ObroVik.SmartTag
 
         /// <summary>
         /// DispId -4 is DISPID_NEWENUM, which lets foreach over this interface reach the server's
-        /// enumerator; with an empty MarshalType the custom marshaler type is never named, so
-        /// calling it as declared may fail at run time.
+        /// enumerator; the custom marshaler turns the returned IEnumVARIANT into an IEnumerator.
         /// </summary>
         [ DispId(-4) ]
-        [ return: MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "") ]
+        [ return: MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(System.Runtime.InteropServices.CustomMarshalers.EnumeratorToEnumVariantMarshaler)) ]
         System.Collections.IEnumerator GetEnumerator();
 
         /// <summary>
@@ -328,7 +327,7 @@ namespace ObroVik.SmartTag
         /// breaks foreach over the property collection.
         /// </summary>
         [ DispId(-4) ]
-        [ return: MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "") ]
+        [ return: MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(System.Runtime.InteropServices.CustomMarshalers.EnumeratorToEnumVariantMarshaler)) ]
         IEnumerator GetEnumerator();
 
         [ DispId(100) ]

@@ -34,11 +34,6 @@ namespace ObroVik.SmartTag
 			this.list = list;
 		}
 
-		~OBDELIXLocalizedList()
-		{
-			this.Dispose();
-		}
-
 		/// <summary>
 		/// Repeat calls leave the list alone once the flag is set. Clearing also empties a list
 		/// shared through the second constructor.

@@ -260,6 +260,8 @@ namespace ObroVik.SmartTag
 			// The text and every listed word are lowercased with the same culture, which makes
 			// list matching case-insensitive. A localeID of 0 uses the invariant culture.
 			string normalText = text.ToLower(culture);
+			if (module == null)
+				return;
 
 			for (int iTag = 1; iTag <= smartTags.Count; iTag++)
 			{
@@ -280,11 +282,11 @@ namespace ObroVik.SmartTag
 							{
 								iTags = recognizerSite.GetNewPropertyBag();
 								recognizerSite.CommitSmartTag(module.NamespaceURI + "#" + tag.OBDELIXTag, foundTextIndex, foundTextLength, iTags);
-								// The next search starts at position + length, and only while that
+								// The next search starts right after the match, and only while that
 								// is still inside the text. For example, "cat" found at result 2
-								// is reported at 3 with length 3, and the next search starts at 6.
-								if (foundTextIndex + foundTextLength < normalText.Length)
-									foundTextIndex = Globals.IndexOfOBDELIXString(normalText, recognizedWord, foundTextIndex + foundTextLength) + 1;
+								// is reported at 3 with length 3, and the next search starts at 5.
+								if (foundTextIndex - 1 + foundTextLength < normalText.Length)
+									foundTextIndex = Globals.IndexOfOBDELIXString(normalText, recognizedWord, foundTextIndex - 1 + foundTextLength) + 1;
 								else
 									foundTextIndex = 0;
 							}
@@ -355,6 +357,8 @@ namespace ObroVik.SmartTag
 				culture = new CultureInfo(localeID);
 
 			string normalText = text.ToLower(culture);
+			if (module == null)
+				return;
 
 			for (int iTag = 1; iTag <= smartTags.Count; iTag++)
 			{
@@ -381,8 +385,8 @@ namespace ObroVik.SmartTag
 								catch (Exception ex)
 								{ module.DoError(this, ex); }
 
-								if (foundTextIndex + foundTextLength < normalText.Length)
-									foundTextIndex = Globals.IndexOfOBDELIXString(normalText, recognizedWord, foundTextIndex + foundTextLength) + 1;
+								if (foundTextIndex - 1 + foundTextLength < normalText.Length)
+									foundTextIndex = Globals.IndexOfOBDELIXString(normalText, recognizedWord, foundTextIndex - 1 + foundTextLength) + 1;
 								else
 									foundTextIndex = 0;
 							} 

@@ -212,6 +212,13 @@ namespace PRINONIA.Tests
                 p.SetValue(list, culture.Name);
                 Assert.Equal(culture.Name, list[culture.LCID]);
             }
+
+            // Wrappers around a caller's list that are dropped and collected leave it alone.
+            SortedList shared = new SortedList { { 1033, "Hi" } };
+            new Action(() => { for (int i = 0; i < 100; i++) new OBDELIXLocalizedList(shared); })();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Assert.Equal("Hi", shared[1033]);
         }
 
         [Fact]
