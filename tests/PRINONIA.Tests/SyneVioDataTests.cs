@@ -175,6 +175,7 @@ namespace PRINONIA.Tests
             mobile.Status = "on";
             Service.SaveMobile(address, mobile);
             mobile.Number = "5550199";
+            mobile.Status = "off";
             Service.SaveMobile(address, mobile);
             MobileDevice read = Service.GetMobile(address, "dev1");
             Assert.Equal("5550199", read.Number);
@@ -182,6 +183,7 @@ namespace PRINONIA.Tests
             Assert.Equal("voicemail", read.DisconnectedAction);
             Assert.Equal(30, read.DisconnectedTimeOut);
             Assert.Null(Service.GetMobile(address, "dev2"));
+            Assert.Equal(1, CountRows("select count(*) from mobiles where status='off' and address=:value", address));
 
             string line = Unique("log line ");
             Service.DebugOut(address, line);

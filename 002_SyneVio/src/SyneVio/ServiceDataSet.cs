@@ -475,7 +475,7 @@ namespace SyneVio
 				{
 					lock (dbconnection)
 					{
-						command.CommandText = "update mobiles set [name]=:name, number=:number, connectedaction=:connectedaction, connectedtimeout=:connectedtimeout, disconnectedaction=:disconnectedaction, disconnectedtimeout=:disconnectedtimeout where address=:address and deviceid=:deviceid";
+						command.CommandText = "update mobiles set [name]=:name, number=:number, connectedaction=:connectedaction, connectedtimeout=:connectedtimeout, disconnectedaction=:disconnectedaction, disconnectedtimeout=:disconnectedtimeout, status=:status where address=:address and deviceid=:deviceid";
 						command.ExecuteNonQuery();
 					}
 				}
