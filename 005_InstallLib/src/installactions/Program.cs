@@ -37,38 +37,38 @@ namespace installactions
         {
             try
             {
-                InstallLib.Arguments O = new InstallLib.Arguments(args);
+                InstallLib.Arguments arguments = new InstallLib.Arguments(args);
 
-                if (O["install"] == "true")
+                if (arguments["install"] == "true")
                 {
                     Console.WriteLine("Using ngen to optimize the installation...");
 
                     // Each tool is started without waiting, so these runs overlap and their exit
                     // codes are never seen.
-                    NGEN(System.IO.Path.Combine(O["instdir"], "PRINONIA.exe"));
-                    NGEN(System.IO.Path.Combine(O["instdir"], "PRINONIADeskband.dll"));
-                    NGEN(System.IO.Path.Combine(O["instdir"], "PRINONIAExplorer.dll"));
-                    NGEN(System.IO.Path.Combine(O["instdir"], "SyneVio.dll"));       
+                    NGEN(System.IO.Path.Combine(arguments["instdir"], "PRINONIA.exe"));
+                    NGEN(System.IO.Path.Combine(arguments["instdir"], "PRINONIADeskband.dll"));
+                    NGEN(System.IO.Path.Combine(arguments["instdir"], "PRINONIAExplorer.dll"));
+                    NGEN(System.IO.Path.Combine(arguments["instdir"], "SyneVio.dll"));       
 
                     // Only the deskband and explorer assemblies are registered for COM. PRINONIA.exe
                     // and SyneVio.dll are only precompiled.
-                    REGASM(System.IO.Path.Combine(O["instdir"], "PRINONIADeskband.dll"));
-                    REGASM(System.IO.Path.Combine(O["instdir"], "PRINONIAExplorer.dll"));
+                    REGASM(System.IO.Path.Combine(arguments["instdir"], "PRINONIADeskband.dll"));
+                    REGASM(System.IO.Path.Combine(arguments["instdir"], "PRINONIAExplorer.dll"));
                 }
 
-                if (O["uninstall"] == "true")
+                if (arguments["uninstall"] == "true")
                 {
-                    NGENUninstall(System.IO.Path.Combine(O["instdir"], "PRINONIA.exe"));
-                    NGENUninstall(System.IO.Path.Combine(O["instdir"], "PRINONIADeskband.dll"));
-                    NGENUninstall(System.IO.Path.Combine(O["instdir"], "PRINONIAExplorer.dll"));
-                    NGENUninstall(System.IO.Path.Combine(O["instdir"], "SyneVio.dll"));
-                    REGASMUninstall(System.IO.Path.Combine(O["instdir"], "PRINONIADeskband.dll"));
-                    REGASMUninstall(System.IO.Path.Combine(O["instdir"], "PRINONIAExplorer.dll"));
+                    NGENUninstall(System.IO.Path.Combine(arguments["instdir"], "PRINONIA.exe"));
+                    NGENUninstall(System.IO.Path.Combine(arguments["instdir"], "PRINONIADeskband.dll"));
+                    NGENUninstall(System.IO.Path.Combine(arguments["instdir"], "PRINONIAExplorer.dll"));
+                    NGENUninstall(System.IO.Path.Combine(arguments["instdir"], "SyneVio.dll"));
+                    REGASMUninstall(System.IO.Path.Combine(arguments["instdir"], "PRINONIADeskband.dll"));
+                    REGASMUninstall(System.IO.Path.Combine(arguments["instdir"], "PRINONIAExplorer.dll"));
                 }
 
                 // Every branch here returns from Main, so start below is reached only when
                 // closeoutlook is absent.
-                if (O["closeoutlook"] == "true")
+                if (arguments["closeoutlook"] == "true")
                 {
                     // GetActiveObject throws when no running Outlook is registered. The catch then
                     // returns 0, so setup goes on.
@@ -101,7 +101,7 @@ namespace installactions
                         return 0;
                     }
                 }
-                if (O["start"] == "true")
+                if (arguments["start"] == "true")
                     SHLoadInProc(CLSID_MyBandLoader);
 
                 return 0;
@@ -133,20 +133,20 @@ namespace installactions
 
             // /queue:1 hands compilation to the native image service to do later, rather than
             // compiling now.
-            System.Diagnostics.ProcessStartInfo I = new System.Diagnostics.ProcessStartInfo(NGEN,
+            System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo(NGEN,
                 "install \"" + SanitizePath(path) + "\" /queue:1 /silent");
-            I.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
-            System.Diagnostics.Process.Start(I);
+            startInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
+            System.Diagnostics.Process.Start(startInfo);
         }
 
         private static void NGENUninstall(string path)
         {
             string NGEN = Path.Combine(GetWindowsPath(), "ngen.exe");
 
-            System.Diagnostics.ProcessStartInfo I = new System.Diagnostics.ProcessStartInfo(NGEN,
+            System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo(NGEN,
                 "uninstall \"" + SanitizePath(path) + "\"");
-            I.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
-            System.Diagnostics.Process.Start(I);
+            startInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
+            System.Diagnostics.Process.Start(startInfo);
         }
 
         private static void REGASM(string path)
@@ -155,20 +155,20 @@ namespace installactions
 
             // /codebase records the file's location in the registry, so the assembly loads from
             // the install folder.
-            System.Diagnostics.ProcessStartInfo I = new System.Diagnostics.ProcessStartInfo(REGASM,
+            System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo(REGASM,
                 "\"" + SanitizePath(path) + "\" /silent /codebase");
-            I.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
-            System.Diagnostics.Process.Start(I);
+            startInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
+            System.Diagnostics.Process.Start(startInfo);
         }
 
         private static void REGASMUninstall(string path)
         {
             string REGASM = Path.Combine(GetWindowsPath(), "regasm.exe");
 
-            System.Diagnostics.ProcessStartInfo I = new System.Diagnostics.ProcessStartInfo(REGASM,
+            System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo(REGASM,
                 "\"" + SanitizePath(path) + "\" /unregister");
-            I.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
-            System.Diagnostics.Process.Start(I);
+            startInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
+            System.Diagnostics.Process.Start(startInfo);
         }
         #endregion
     }
