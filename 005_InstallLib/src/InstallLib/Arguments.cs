@@ -20,7 +20,7 @@ namespace InstallLib
             // it, into at most 3 parts. A leading marker yields an empty first part. For example,
             // "/param3:x" gives "", "param3", "x", "-p" gives "", "p", and "value" or "C:\dir"
             // gives one part.
-            Regex Spliter = new Regex(@"^-{1,2}|^/|(?<=^(?:-{1,2}|/)[^=:]+)[=:]",
+            Regex Splitter = new Regex(@"^-{1,2}|^/|(?<=^(?:-{1,2}|/)[^=:]+)[=:]",
                 RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
             // Strips one optional quote, single or double, from each end, so "'--=nice=--'"
@@ -40,7 +40,7 @@ namespace InstallLib
             {
                 // Look for new parameters (-,/ or --) and a
                 // possible enclosed value (=,:)
-                Parts = Spliter.Split(Txt, 3);
+                Parts = Splitter.Split(Txt, 3);
 
                 switch (Parts.Length)
                 {
