@@ -302,12 +302,12 @@ namespace PRINONIAOffice
                         s = sel[1];
                         if (s is Outlook.ContactItem)
                         {
-                            Outlook.ContactItem t = (Outlook.ContactItem)s;
+                            Outlook.ContactItem contact = (Outlook.ContactItem)s;
                             this.ePhoneList.Enabled = true;
                             this.ePRINONIAButton.Enabled = true;
                             this.ePRINONIAPopup.Enabled = true;
-                            this.GenerateItems(t, this.ePhoneList, false);
-                            this.ePhoneList.Caption = ((Outlook.ContactItem)s).FileAs;
+                            this.GenerateItems(contact, this.ePhoneList, false);
+                            this.ePhoneList.Caption = contact.FileAs;
                         }
                     }
                 }
@@ -466,7 +466,7 @@ namespace PRINONIAOffice
             {
                 OBDELIXCommandBarDropDownList cl = (OBDELIXCommandBarDropDownList)calllist;
                 cl.Items.Clear();
-                cl.Caption = (contact as Outlook._ContactItem).FileAs;
+                cl.Caption = contact.FileAs;
                 
                 AddButton(calllist, contact.FileAs, "Assistant", contact.AssistantTelephoneNumber, contextmenu);
                 AddButton(calllist, contact.FileAs, "Business", contact.BusinessTelephoneNumber, contextmenu);
@@ -495,12 +495,12 @@ namespace PRINONIAOffice
             catch { }
         }
 
-        private void AddButton(object passed, string displayname, string name, string number, bool contextmenu)
+        private void AddButton(object calllist, string displayname, string name, string number, bool contextmenu)
         {
             // Numbers that are not set, null or empty, are skipped.
             if (!string.IsNullOrEmpty(number))
             {
-                OBDELIXCommandBarDropDownList cl = (OBDELIXCommandBarDropDownList)passed;
+                OBDELIXCommandBarDropDownList cl = (OBDELIXCommandBarDropDownList)calllist;
                 // Each entry is "label - number". HandleClick splits on the first "-", so any "-"
                 // in the label would end the label early; the Replace turns such dashes into dots.
                 cl.Items.Add(name.Replace("-", ".")+" - "+number);
@@ -557,10 +557,10 @@ namespace PRINONIAOffice
         {
             try
             {
-                Outlook.Inspector ex = this.OutlookApp.ActiveInspector();
-                Outlook.ContactItem item = (Outlook.ContactItem)ex.CurrentItem;
+                Outlook.Inspector insp = this.OutlookApp.ActiveInspector();
+                Outlook.ContactItem item = (Outlook.ContactItem)insp.CurrentItem;
                 HandleClick(item.FileAs, this.iPhoneList, false);
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(ex);
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(insp);
             }
             catch { }
         }
@@ -569,10 +569,10 @@ namespace PRINONIAOffice
         {
             try
             {
-                Outlook.Inspector ex = this.OutlookApp.ActiveInspector();
-                Outlook.ContactItem item = (Outlook.ContactItem)ex.CurrentItem;
+                Outlook.Inspector insp = this.OutlookApp.ActiveInspector();
+                Outlook.ContactItem item = (Outlook.ContactItem)insp.CurrentItem;
                 HandleClick(item.FileAs, this.iPhoneList, true);
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(ex);
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(insp);
             }
             catch { }
         }
@@ -605,16 +605,16 @@ namespace PRINONIAOffice
 
             try
             {
-                Object item = sender as Object;
+                OBDELIXCommandBarControl item = (OBDELIXCommandBarControl)sender;
                 // The control tag is expected to hold a mode prefix and then two "-" separated
                 // parts. Everything after the second "-" becomes the number. The caller name comes
                 // from the tooltip.
-                number = ((OBDELIXCommandBarControl)item).ControlTag;
+                number = item.ControlTag;
                 number = number.Substring(number.IndexOf("-") + 1);
                 number = number.Substring(number.IndexOf("-") + 1).Trim();
-                caller = ((OBDELIXCommandBarControl)item).TooltipText;
+                caller = item.TooltipText;
                 // Any tag that does not start with "Normal" asks for a prompt before dialing.
-                prompt = !((OBDELIXCommandBarControl)item).ControlTag.StartsWith("Normal");
+                prompt = !item.ControlTag.StartsWith("Normal");
             }
             catch { }
 
