@@ -114,21 +114,18 @@ namespace PRINONIAOffice {
 		
 		private void stDial_Recognize(object sender, ObroVik.SmartTag.OBDELIXSmartTagRecognizeEventArgs e)
 		{
-			string pattern = DefaultRegex;
-	
 			// ExplicitCapture stops the many unnamed groups from capturing, since only whole-match
 			// Index and Length are used. The regex is rebuilt on every Recognize call, so Compiled
 			// pays its compile cost each time.
-			Regex r = new Regex(pattern, RegexOptions.ExplicitCapture | RegexOptions.Compiled | RegexOptions.Singleline);
+			Regex r = new Regex(DefaultRegex, RegexOptions.ExplicitCapture | RegexOptions.Compiled | RegexOptions.Singleline);
 			MatchCollection m = r.Matches(e.Text);
 
 			for (int i = 0; i < m.Count; i++)
 			{
-				Match _m = m[i];
 				// CommitProc takes a 1-based start, while Match.Index is 0-based, so a match at
 				// index 0 is committed at position 1. Dropping the +1 would shift every tag one
 				// character left.
-				e.CommitProc(_m.Index + 1, _m.Length);
+				e.CommitProc(m[i].Index + 1, m[i].Length);
 			}
 		}
 		#endregion 
