@@ -21,21 +21,21 @@ namespace ObroVik.SmartTag
 			// A default OBDELIXTag is built from the site name. A three-character prefix is dropped,
 			// and names shorter than three characters throw. For example, "abcSmartTagAction1"
 			// becomes "SmartTagAction1", match at i = 0, then " Smart Tag Action1".
-			string strC = smartTagAction.Site.Name.Remove(0,3);
-			int i = Globals.IndexOfOBDELIXString(strC, "SmartTag");
+			string tagName = smartTagAction.Site.Name.Remove(0,3);
+			int i = Globals.IndexOfOBDELIXString(tagName, "SmartTag");
 			if(i != -1)
 			{
-				strC = strC.Insert(i," ");
-				strC = strC.Replace("SmartTag","Smart Tag");
+				tagName = tagName.Insert(i," ");
+				tagName = tagName.Replace("SmartTag","Smart Tag");
 				// i + 10 is the position right after " Smart Tag", the inserted space plus nine
 				// characters.
-				if(strC.Length > i + 10)
+				if(tagName.Length > i + 10)
 				{
-					strC = strC.Insert(i + 10," ");
+					tagName = tagName.Insert(i + 10," ");
 				}
 				
 			}
-			smartTagAction.OBDELIXTag = "My " + strC;
+			smartTagAction.OBDELIXTag = "My " + tagName;
 		}
 
 		protected override void Dispose(bool disposing){

@@ -455,7 +455,7 @@ namespace ObroVik.SmartTag {
 					try {
 						using (OBDELIXRegistry server = OBDELIXRegistry.OpenSubKey (key, "InprocServer32", true)) {
 							if (server.CurrentKey != null) {
-								bool loaderFind = false;
+								bool loaderFound = false;
 
 								string p = string.Empty;
 								// The CodeBase already stored at registration is preferred over
@@ -470,12 +470,12 @@ namespace ObroVik.SmartTag {
 								// The shared loader name is checked before the assembly-specific
 								// "adxloader.<name>.dll".
 								string f = Path.Combine(p, "adxloader.dll");
-								loaderFind = File.Exists(f);
-								if (!loaderFind) {
+								loaderFound = File.Exists(f);
+								if (!loaderFound) {
 									f = Path.Combine(p, "adxloader." + t.Assembly.GetName().Name + ".dll");
-									loaderFind = File.Exists(f);
+									loaderFound = File.Exists(f);
 								}
-								if (loaderFind) {
+								if (loaderFound) {
 									// Points the in-process server at the loader library instead
 									// of the runtime.
 									server.CurrentKey.SetValue("", f);

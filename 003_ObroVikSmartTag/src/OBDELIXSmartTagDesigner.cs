@@ -8,7 +8,7 @@ namespace ObroVik.SmartTag
 {
 	internal class OBDELIXSmartTagDesigner :ComponentDesigner
 	{
-		private OBDELIXSmartTag topic;
+		private OBDELIXSmartTag smartTag;
 
 		/// <summary>
 		/// A collection of components associated with this designer component.
@@ -17,8 +17,8 @@ namespace ObroVik.SmartTag
 			get {
 				// The designer treats the tag's actions together with the tag, for example when
 				// copying it.
-				ArrayList list = new ArrayList(topic.Actions.Count); 
-				foreach(OBDELIXSmartTagAction component in topic.Actions){ 
+				ArrayList list = new ArrayList(smartTag.Actions.Count); 
+				foreach(OBDELIXSmartTagAction component in smartTag.Actions){ 
 					list.Add(component);
 				}
 				return list;
@@ -28,7 +28,7 @@ namespace ObroVik.SmartTag
 		public override void Initialize( IComponent component) {
 			base.Initialize (component);
 			IDesignerHost host = GetService(typeof(IDesignerHost)) as IDesignerHost;
-			topic = component as OBDELIXSmartTag;
+			smartTag = component as OBDELIXSmartTag;
 				
 			// Placement is refused unless the design surface's root is an OBDELIXSmartTagModule.
 			// Throwing here stops the component from being added.

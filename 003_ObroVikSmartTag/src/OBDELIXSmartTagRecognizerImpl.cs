@@ -16,7 +16,7 @@ namespace ObroVik.SmartTag
 	[Guid("608F0D86-E228-4a5e-BBE2-481E243FA7C0")]
 	public class OBDELIXSmartTagRecognizerImpl : ISmartTagRecognizer, ISmartTagRecognizer2, IDisposable
 	{
-		#region 开发人员代码
+		#region Developer code
 		private bool disposed;
 		private SortedList smartTags;
 		private int tagCount = 0;
@@ -24,7 +24,7 @@ namespace ObroVik.SmartTag
 		private object currentRecognizerSite = null;
 		private string currentOBDELIXTag = null;
 			
-		//Представление интерфейса ISmartTagRecognizer
+		// ISmartTagRecognizer implementation
 		public OBDELIXSmartTagRecognizerImpl(Type moduleType)
 		{
 			// The module is shared through OBDELIXSmartTagGlobal, so it is created only by the first
@@ -64,7 +64,7 @@ namespace ObroVik.SmartTag
 				// passes the real name.
 				if (GetOfficeVersion() == 10)
 				{
-					//Инициализация распознавателя интеллектуального тега
+					// Smart tag recognizer initialization
 					try
 					{
 						module.DoRecognizerInitialize(this, "");
@@ -89,7 +89,7 @@ namespace ObroVik.SmartTag
 				disposed = true;	
 				if (module != null)
 				{
-					//Освобождение реcурсов, занятых распознавателем интеллектуального тега
+					// Releases the resources held by the smart tag recognizer
 					try
 					{
 						module.DoRecognizerFinalize(this);
@@ -489,7 +489,7 @@ namespace ObroVik.SmartTag
 						{
 							if (kInprocServer32.CurrentKey != null)
 							{
-								bool needToInstallObdelixLoader = false;
+								bool loaderFound = false;
 								string codeBase = string.Empty;
 								codeBase = (string) kInprocServer32.CurrentKey.GetValue("CodeBase", string.Empty);
 								if (codeBase == string.Empty)
@@ -500,14 +500,14 @@ namespace ObroVik.SmartTag
 								string p = System.IO.Path.Combine(codeBase, "adxloader.dll");
 								// A shared loader name is preferred over the per-assembly name
 								// "adxloader.<assembly name>.dll".
-								needToInstallObdelixLoader = System.IO.File.Exists(p);
-								if (!needToInstallObdelixLoader)
+								loaderFound = System.IO.File.Exists(p);
+								if (!loaderFound)
 								{
 									p = System.IO.Path.Combine(codeBase, "adxloader." + t.Assembly.GetName().Name + ".dll");
-									needToInstallObdelixLoader = System.IO.File.Exists(p);
+									loaderFound = System.IO.File.Exists(p);
 								}
 
-								if (needToInstallObdelixLoader)
+								if (loaderFound)
 								{
 									// With a loader present, COM loads the loader DLL instead of
 									// the runtime, and the Assembly value tells it which assembly
@@ -607,9 +607,9 @@ namespace ObroVik.SmartTag
 				if (component is OBDELIXLocalizedList)
 				{
 					OBDELIXLocalizedList parent = component as OBDELIXLocalizedList;
-					int culture = GetLCIDForDelphiSupport(this.Name);
-					if (culture > -1)
-						return parent[culture];
+					int lcid = GetLCIDForDelphiSupport(this.Name);
+					if (lcid > -1)
+						return parent[lcid];
 					else
 						return "";
 				}
@@ -636,9 +636,9 @@ namespace ObroVik.SmartTag
 				if (component is OBDELIXLocalizedList)
 				{
 					OBDELIXLocalizedList parent = component as OBDELIXLocalizedList;
-					int culture = GetLCIDForDelphiSupport(this.Name);
-					if (culture > -1)
-						parent[culture] = "";
+					int lcid = GetLCIDForDelphiSupport(this.Name);
+					if (lcid > -1)
+						parent[lcid] = "";
 				}
 			}
 			catch
@@ -662,9 +662,9 @@ namespace ObroVik.SmartTag
 				if (component is OBDELIXLocalizedList)
 				{
 					OBDELIXLocalizedList parent = component as OBDELIXLocalizedList;
-					int culture = GetLCIDForDelphiSupport(this.Name);
-					if (culture > -1)
-						parent[culture] = (string) value;
+					int lcid = GetLCIDForDelphiSupport(this.Name);
+					if (lcid > -1)
+						parent[lcid] = (string) value;
 				}
 			}
 			catch
@@ -1096,7 +1096,7 @@ namespace ObroVik.SmartTag
 	[Guid("E0990215-8EBB-44b9-A2A1-8B76BE1BEC4A")]
 	public class OBDELIXSmartTagInstaller : System.Configuration.Install.Installer
 	{
-	#region 开发人员代码
+	#region Developer code
 		private OBDELIXSmartTagModule stModule;
 		private System.ComponentModel.Container components = null;
 
@@ -1179,7 +1179,7 @@ namespace ObroVik.SmartTag
 	[Designer(typeof(OBDELIXSmartTagActionDesigner))]
 	public sealed class OBDELIXSmartTagAction : System.ComponentModel.Component
 	{
-		#region 开发人员代码
+		#region Developer code
 		private bool disposed;
 		private System.ComponentModel.Container components;
 		private OBDELIXSmartTagActionCollection collection;
