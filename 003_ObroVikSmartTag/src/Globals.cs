@@ -196,7 +196,7 @@ namespace ObroVik.SmartTag
 			#region installed or not
 			// Tries the version-independent ProgID first; the registry scan below runs only when
 			// that is not registered.
-			Type t = Type.GetTypeFromProgID(Consts.obdelixOfficeProgIDs[(int) Globals.IndexOfApp(host)], false);
+			Type t = Type.GetTypeFromProgID(Consts.obdelixOfficeProgIDs[Globals.IndexOfApp(host)], false);
 			if(t == null)
 			{
 				try 
@@ -222,7 +222,7 @@ namespace ObroVik.SmartTag
 									maxVer = ver;
 							}
 							if(maxVer != 0)
-								t = Type.GetTypeFromProgID(Consts.obdelixOfficeProgIDs[(int) Globals.IndexOfApp(host)] + "." + maxVer.ToString().Replace(",", "."), false);
+								t = Type.GetTypeFromProgID(Consts.obdelixOfficeProgIDs[Globals.IndexOfApp(host)] + "." + maxVer.ToString().Replace(",", "."), false);
 						}
 					}
 				} 

@@ -272,11 +272,11 @@ namespace ObroVik.SmartTag
 				{
 					// Cultures whose LCID has no case in the switch, the invariant culture among
 					// them, get no property.
-					propName = GetPropertyNameForDelphiSupport((cultures.GetValue(i) as System.Globalization.CultureInfo).LCID);
+					propName = GetPropertyNameForDelphiSupport(cultures[i].LCID);
 					if (propName != string.Empty) 
 					{
 						// Rows appear in the order GetCultures returns them, not in LCID order.
-						this.props.Add(new OBDELIXGlobalizedPropertyDescriptor((System.Globalization.CultureInfo)cultures.GetValue(i), propName));
+						this.props.Add(new OBDELIXGlobalizedPropertyDescriptor(cultures[i], propName));
 					}
 				}
 			}
@@ -299,10 +299,10 @@ namespace ObroVik.SmartTag
 				string propName;
 				for (int i = 0; i < cultures.Length; i++) 
 				{
-					propName = GetPropertyNameForDelphiSupport((cultures.GetValue(i) as System.Globalization.CultureInfo).LCID);
+					propName = GetPropertyNameForDelphiSupport(cultures[i].LCID);
 					if (propName != string.Empty) 
 					{
-						this.props.Add(new OBDELIXGlobalizedPropertyDescriptor((System.Globalization.CultureInfo)cultures.GetValue(i), propName));
+						this.props.Add(new OBDELIXGlobalizedPropertyDescriptor(cultures[i], propName));
 					}
 				}
 			}

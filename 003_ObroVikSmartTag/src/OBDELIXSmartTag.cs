@@ -42,8 +42,7 @@ namespace ObroVik.SmartTag
         {
             // Adjusts the standard collection form: a Close button replaces OK and Cancel, the
             // member list is titled "Actions", and the window is a sizable tool window.
-            CollectionEditor.CollectionForm _form = base.CreateCollectionForm();
-            Form frmCollectionEditor = _form;
+            CollectionEditor.CollectionForm frmCollectionEditor = base.CreateCollectionForm();
 
             frmCollectionEditor.Text = "OBDELIXSmartTagAction Collection Editor";
 
@@ -59,8 +58,8 @@ namespace ObroVik.SmartTag
                         {
                             TableLayoutControlCollection _coll = (_ctrl.Controls as TableLayoutControlCollection);
                             int _w = _ctrl.Width;
-                            Control _ctrlOk = (_ctrl.Controls[0] as Control);
-                            Control _ctrlCancel = (_ctrl.Controls[1] as Control);
+                            Control _ctrlOk = _ctrl.Controls[0];
+                            Control _ctrlCancel = _ctrl.Controls[1];
                             _ctrlOk.Text = "Close";
                             _ctrlCancel.Visible = false;
                             // Both buttons are removed and re-added so that Close moves to column
@@ -81,7 +80,7 @@ namespace ObroVik.SmartTag
 
             frmCollectionEditor.FormBorderStyle = FormBorderStyle.SizableToolWindow;
 
-            return _form;
+            return frmCollectionEditor;
         }
     }
     #endregion
