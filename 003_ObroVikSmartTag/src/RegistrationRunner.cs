@@ -77,12 +77,12 @@ namespace ObroVik.SmartTag
     /// Marks expected problems with a component's settings. RegisterPrimaryOutput shows these as a
     /// warning, not through the error dialog.
     /// </summary>
-    internal class SpeacialWarningException : Exception { 
-      public SpeacialWarningException()
+    internal class SpecialWarningException : Exception { 
+      public SpecialWarningException()
         {
         }
 
-        public SpeacialWarningException(string message)
+        public SpecialWarningException(string message)
             : base(message)
         {
         } 
@@ -179,16 +179,16 @@ namespace ObroVik.SmartTag
                                             if (moduleObj != null)
                                             {
                                                 if (PerformAddinRegistration(moduleObj, opMode))
-                                                    MessageBox.Show(this.mainWindow, "Successfully " + ((opMode == 1) ? "registered" : "unregistered") + " OBDELIX "
+                                                    MessageBox.Show(this.mainWindow, "Successfully " + ((opMode == (int)OBDELIXMode.Register) ? "registered" : "unregistered") + " OBDELIX "
                                                         + "Add-in, " + t.FullName, "Add-in Express .NET", MessageBoxButtons.OK, MessageBoxIcon.Information);
                                                 else
-                                                    MessageBox.Show(this.mainWindow, "Can't " + ((opMode == 1) ? "register" : "unregister") + " OBDELIX "
+                                                    MessageBox.Show(this.mainWindow, "Can't " + ((opMode == (int)OBDELIXMode.Register) ? "register" : "unregister") + " OBDELIX "
                                                         + "Add-in, " + t.FullName, "Add-in Express .NET", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                             }
                                         }
                                         else if (Globals.CompareOBDELIXStrings(t.BaseType.FullName, "ObroVik.RTD.ADXRTDServerModule"))
                                         {
-                                            MessageBox.Show(this.mainWindow, "Successfully " + ((opMode == 1) ? "registered" : "unregistered") + " OBDELIX "
+                                            MessageBox.Show(this.mainWindow, "Successfully " + ((opMode == (int)OBDELIXMode.Register) ? "registered" : "unregistered") + " OBDELIX "
                                                 + "RTD Server, " + t.FullName, "Add-in Express .NET", MessageBoxButtons.OK, MessageBoxIcon.Information);
                                         }
                                         else if (Globals.CompareOBDELIXStrings(t.BaseType.FullName, "ObroVik.SmartTag.OBDELIXSmartTagActionImpl"))
@@ -197,10 +197,10 @@ namespace ObroVik.SmartTag
                                             if (moduleObj != null)
                                             {
                                                 if (PerformSmartTagActionRegistration(moduleObj, t, opMode))
-                                                    MessageBox.Show(this.mainWindow, "Successfully " + ((opMode == 1) ? "registered" : "unregistered") + " OBDELIX "
+                                                    MessageBox.Show(this.mainWindow, "Successfully " + ((opMode == (int)OBDELIXMode.Register) ? "registered" : "unregistered") + " OBDELIX "
                                                         + "Smart Tag Action, " + t.FullName, "Add-in Express .NET", MessageBoxButtons.OK, MessageBoxIcon.Information);
                                                 else
-                                                    MessageBox.Show(this.mainWindow, "Can't " + ((opMode == 1) ? "register" : "unregister") + " OBDELIX "
+                                                    MessageBox.Show(this.mainWindow, "Can't " + ((opMode == (int)OBDELIXMode.Register) ? "register" : "unregister") + " OBDELIX "
                                                         + "Smart Tag Action, " + t.FullName, "Add-in Express .NET", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                             }
                                         }
@@ -210,15 +210,15 @@ namespace ObroVik.SmartTag
                                             if (moduleObj != null)
                                             {
                                                 if (PerformSmartTagRecognizerRegistration(moduleObj, t, opMode))
-                                                    MessageBox.Show(this.mainWindow, "Successfully " + ((opMode == 1) ? "registered" : "unregistered") + " OBDELIX "
+                                                    MessageBox.Show(this.mainWindow, "Successfully " + ((opMode == (int)OBDELIXMode.Register) ? "registered" : "unregistered") + " OBDELIX "
                                                         + "Smart Tag Recognizer, " + t.FullName, "Add-in Express .NET", MessageBoxButtons.OK, MessageBoxIcon.Information);
                                                 else
-                                                    MessageBox.Show(this.mainWindow, "Can't " + ((opMode == 1) ? "register" : "unregister") + " OBDELIX "
+                                                    MessageBox.Show(this.mainWindow, "Can't " + ((opMode == (int)OBDELIXMode.Register) ? "register" : "unregister") + " OBDELIX "
                                                         + "Smart Tag Recognizer, " + t.FullName, "Add-in Express .NET", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                             }
                                         }
                                     }
-                                    catch (SpeacialWarningException s)
+                                    catch (SpecialWarningException s)
                                     {
                                         MessageBox.Show(s.Message, "Add-in Express .NET", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                                     }
@@ -320,14 +320,14 @@ namespace ObroVik.SmartTag
         {
             int index = IndexOfApp(host);
             if (host == OBDELIXOfficeHostApp.ohaMapPoint || host == OBDELIXOfficeHostApp.ohaVisio)
-                return string.Format(@"Software\Microsoft\{0}\AddIns\{1}", new Object[] { Consts.obdelixOfficeAppKeys[index], pID });
+                return string.Format(Consts.obdelixMapPointAndVisioRegKey, Consts.obdelixOfficeAppKeys[index], pID);
             else
-                return string.Format(@"Software\Microsoft\Office\{0}\AddIns\{1}", new Object[] { Consts.obdelixOfficeAppKeys[index], pID });
+                return string.Format(Consts.obdelixAddInRegKey, Consts.obdelixOfficeAppKeys[index], pID);
         }
 
         /// <summary>
         /// Members are read by name through reflection. Returns true unless an exception is thrown,
-        /// and problems with the add-in's settings surface as SpeacialWarningException.
+        /// and problems with the add-in's settings surface as SpecialWarningException.
         /// </summary>
         private bool PerformAddinRegistration(object addin, int opMode)
         {
@@ -342,7 +342,7 @@ namespace ObroVik.SmartTag
                 int supportedApps = Convert.ToInt32(addin.GetType().InvokeMember("SupportedApps", BindingFlags.GetProperty, null, addin, null));
                 if (supportedApps == 0)
                 {
-                    throw new SpeacialWarningException("The SupportedApps property can't be empty. The '" + addinName + "' add-in " +
+                    throw new SpecialWarningException("The SupportedApps property can't be empty. The '" + addinName + "' add-in " +
                         "will not be registered/unregistered.");
                 }
 
@@ -350,7 +350,7 @@ namespace ObroVik.SmartTag
                 // every installed host, not only the supported ones, so a host dropped from
                 // SupportedApps loses its previous registration. This runs for both registration
                 // and unregistration.
-                for (int i = 1; i <= 512; i = i << 1)
+                for (int i = 1; i <= (int)OBDELIXOfficeHostApp.ohaPublisher; i = i << 1)
                 {
                     if (Globals.IsHostAppInstalled((OBDELIXOfficeHostApp)i))
                     {
@@ -401,11 +401,11 @@ namespace ObroVik.SmartTag
 					
                 switch (opMode)
                 {
-                    case 1: // registration
+                    case (int)OBDELIXMode.Register:
                         string description = Convert.ToString(addin.GetType().InvokeMember("Description", BindingFlags.GetProperty, null, addin, null));
                         int loadBehavior = Convert.ToInt32(addin.GetType().InvokeMember("LoadBehavior", BindingFlags.GetProperty, null, addin, null));
                             
-                        for (int i = 1; i <= 512; i = i << 1)
+                        for (int i = 1; i <= (int)OBDELIXOfficeHostApp.ohaPublisher; i = i << 1)
                         {
                             // A host is registered only if its bit is set in SupportedApps and the
                             // host is installed.
@@ -451,7 +451,7 @@ namespace ObroVik.SmartTag
                         }
 
                         break;
-                    case 2: // unregistration
+                    case (int)OBDELIXMode.Unregister:
                         // Runs after the registry keys have been removed.
                         addin.GetType().InvokeMember("UninstallControls", BindingFlags.InvokeMethod, null, addin, null);
                         break;
@@ -460,7 +460,7 @@ namespace ObroVik.SmartTag
             }
             else
             {
-                throw new SpeacialWarningException("The '" + addinName + "' add-in " +
+                throw new SpecialWarningException("The '" + addinName + "' add-in " +
                     "doesn't have the ProgID.");
             }
             return ssResult;
@@ -491,7 +491,7 @@ namespace ObroVik.SmartTag
 
             switch (opMode)
             {
-                case 1:
+                case (int)OBDELIXMode.Register:
                     bool useShim = false;
                     // A null SmartTagModule is treated like UseShim being false.
                     object module = actionObj.GetType().InvokeMember("SmartTagModule", BindingFlags.GetProperty, null, actionObj, null);
@@ -542,7 +542,7 @@ namespace ObroVik.SmartTag
 
             switch (opMode)
             {
-                case 1:
+                case (int)OBDELIXMode.Register:
                     bool useShim = false;
                     object module = recognizerObj.GetType().InvokeMember("SmartTagModule", BindingFlags.GetProperty , null,  recognizerObj, null);
                     if (module != null)
