@@ -16,12 +16,12 @@ namespace SyneVio
           {
               // Reads the install path from HKLM and falls back to the default folder, also when
               // the key is missing.
-              RegistryKey prinoniaLogKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Cyvato\\PRINONIA");
-              if (prinoniaLogKey == null)
+              RegistryKey prinoniaKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Cyvato\\PRINONIA");
+              if (prinoniaKey == null)
                   return "C:\\Program Files\\Cyvato\\PRINONIA";
-              string reglog = prinoniaLogKey.GetValue("Path", "C:\\Program Files\\Cyvato\\PRINONIA").ToString();
-              prinoniaLogKey.Close();
-              return reglog;
+              string path = prinoniaKey.GetValue("Path", "C:\\Program Files\\Cyvato\\PRINONIA").ToString();
+              prinoniaKey.Close();
+              return path;
           }
         }
 
@@ -32,12 +32,12 @@ namespace SyneVio
         {
             get
             {
-                RegistryKey prinoniaLogKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Cyvato\\PRINONIA");
-                if (prinoniaLogKey == null)
+                RegistryKey prinoniaKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Cyvato\\PRINONIA");
+                if (prinoniaKey == null)
                     return System.IO.Path.Combine("C:\\Program Files\\Cyvato\\PRINONIA", "PRINONIA.exe");
-                string reglog = System.IO.Path.Combine(prinoniaLogKey.GetValue("Path", "C:\\Program Files\\Cyvato\\PRINONIA").ToString(), "PRINONIA.exe");
-                prinoniaLogKey.Close();
-                return reglog;
+                string path = System.IO.Path.Combine(prinoniaKey.GetValue("Path", "C:\\Program Files\\Cyvato\\PRINONIA").ToString(), "PRINONIA.exe");
+                prinoniaKey.Close();
+                return path;
             }
         }
 

@@ -14,7 +14,7 @@ namespace SyneVio
     public class NotifierBase : SkinnedForm
     {
         /// <summary>
-        /// Reference to call that this caller is currently messing witth
+        /// Reference to call that this caller is currently messing with
         /// </summary>
         public SyneVio.Objects.Call Call;
         /// <summary>

@@ -73,13 +73,13 @@ namespace SyneVio
             System.Threading.ThreadPool.QueueUserWorkItem(SaveSettingAsync, v);
         }
 
-        private void SaveSettingAsync(object unused)
+        private void SaveSettingAsync(object setting)
         {
             // Locks the same connection object as GetSetting, so a read never overlaps a
             // background write.
             lock (dbconnection)
             {
-                VariablePro v = (VariablePro)unused;
+                VariablePro v = (VariablePro)setting;
                 //see if setting exists
                 using (SqliteCommand dbc = new SqliteCommand("select value from settings where name=:name", dbconnection))
                 {

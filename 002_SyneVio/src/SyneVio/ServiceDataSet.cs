@@ -135,7 +135,7 @@ namespace SyneVio
 			}
 		}
 
-		public void SetContactData(string contactid, string address, string source, string name, string vvalue)
+		public void SetContactData(string contactid, string address, string source, string name, string value)
 		{
 			lock (dbconnection)
 			{
@@ -145,7 +145,7 @@ namespace SyneVio
 					command.Parameters.Add(":address", address);
 					command.Parameters.Add(":source", source);
 					command.Parameters.Add(":name", name);
-					command.Parameters.Add(":value", vvalue);
+					command.Parameters.Add(":value", value);
 					command.ExecuteNonQuery();
 				}
 			}
@@ -171,8 +171,8 @@ namespace SyneVio
 				{
 					command.Parameters.Add(":address", address);
 					command.Parameters.Add(":settingname", settingname);
-					object tbl = command.ExecuteScalar();
-					string result = (tbl == null) ? defaultvalue : tbl.ToString();
+					object obj = command.ExecuteScalar();
+					string result = (obj == null) ? defaultvalue : obj.ToString();
 					return result;
 				}
 			}
@@ -189,8 +189,8 @@ namespace SyneVio
 				PRINONIAService.ServiceStatics.DebugOut("asterisk@service.example", "Retrieving Connection ID for " + connectionname);
 				SqliteCommand command = new SqliteCommand("select connectionid from connections where name=:connectionname", dbconnection);
 				command.Parameters.Add(":connectionname", connectionname);
-				object tbl = command.ExecuteScalar();
-				int result = (tbl == null) ? -1 : int.Parse(tbl.ToString());
+				object obj = command.ExecuteScalar();
+				int result = (obj == null) ? -1 : int.Parse(obj.ToString());
 				return result;
 			}
 		}
@@ -280,8 +280,8 @@ namespace SyneVio
 					command.CommandText = "select value from settings where address=:address and name=:name";
 					command.Parameters.Add(":address", _address);
 					command.Parameters.Add(":name", _name);
-					object tbl = command.ExecuteScalar();
-					string result = (tbl == null) ? null : tbl.ToString();
+					object obj = command.ExecuteScalar();
+					string result = (obj == null) ? null : obj.ToString();
 					return result;
 				}
 			}

@@ -13,16 +13,16 @@ public class SkinnedForm : Form
         /// Backing delegate for BoundsChanged; raised after a drag or resize ends and after
         /// VerifyInScreenBounds moves the form.
         /// </summary>
-        private OnBoundsChanged o;
+        private OnBoundsChanged boundsChanged;
         public event OnBoundsChanged BoundsChanged
         {
             add
             {
-                o += value;
+                boundsChanged += value;
             }
             remove
             {
-                o -= value;
+                boundsChanged -= value;
             }
         }
         public enum FormMode
@@ -280,7 +280,7 @@ public class SkinnedForm : Form
                 if (this.resizing || this.dragging)
                 {
                     // Listeners hear only about finished drags and resizes, not each mouse move.
-                    if (o != null) o(this, new EventArgs());
+                    if (boundsChanged != null) boundsChanged(this, new EventArgs());
                 }
                 dragging = false;
                 resizing = false;
@@ -516,9 +516,9 @@ public class SkinnedForm : Form
             this.ResumeLayout();
 
             // Raised only when the form actually moved, so listeners can save the new position.
-            if (offscreen && o != null)
+            if (offscreen && boundsChanged != null)
             {
-                o(this, new EventArgs());
+                boundsChanged(this, new EventArgs());
             }
         }
         #endregion

@@ -7,7 +7,7 @@ namespace SyneVio.XMPP
 {
     public class SessionId
     {
-        private static int m_lenght = 4;
+        private static int m_length = 4;
 
         /// <summary>
         /// Four bytes from a cryptographic generator give 32 random bits, returned as hex.
@@ -16,7 +16,7 @@ namespace SyneVio.XMPP
         {
             RandomNumberGenerator rndGen = RandomNumberGenerator.Create();
 
-            byte[] rndBytes = new byte[m_lenght];
+            byte[] rndBytes = new byte[m_length];
             rndGen.GetBytes(rndBytes);
 
             return Hash.HexToString(rndBytes);
