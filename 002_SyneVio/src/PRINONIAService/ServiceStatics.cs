@@ -32,9 +32,7 @@ namespace PRINONIAService
                 // the same value.
                 if (!checkedRunningOnMono)
                 {
-                    Type t = Type.GetType("Mono.Runtime");
-                    cachedRunningOnMono = (t != null);
-                    t = null;
+                    cachedRunningOnMono = (Type.GetType("Mono.Runtime") != null);
                     checkedRunningOnMono = true;
                 }
                 return cachedRunningOnMono;

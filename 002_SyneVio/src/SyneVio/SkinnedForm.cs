@@ -284,7 +284,6 @@ public class SkinnedForm : Form
                 }
                 dragging = false;
                 resizing = false;
-                Control control = (Control)sender;
                 // A click on the title without moving the form opens the form menu instead of
                 // ending a drag.
                 if (formtitleclicked && !formmoved)
@@ -295,7 +294,6 @@ public class SkinnedForm : Form
                     Point formmenupos;
                     {
                         Point pbPos = new Point(Location.X, Location.Y);
-                        pbPos = new Point(pbPos.X, Location.Y);
                         pbPos.X += 1;
                         // Places the menu one pixel in from the left, just under the title label,
                         // in screen coordinates.

@@ -59,8 +59,7 @@ namespace PRINONIA.Settings
             Rectangle workingArea = Screen.PrimaryScreen.WorkingArea;
             // Places the login and deskbar windows near the right edge of the primary work area,
             // 215 pixels in from the right: on a 1920 wide area starting at 0, left is 1705.
-            left = workingArea.Left + Screen.PrimaryScreen.WorkingArea.Width - 145 - 70;
-            workingArea = Screen.PrimaryScreen.WorkingArea;
+            left = workingArea.Left + workingArea.Width - 145 - 70;
             top = workingArea.Top + 35;
 
             VariableAdd(SyneVio.Objects.Location.LocalUser, "", "LoginLeft", Convert.ToInt32(left).ToString(), false);
@@ -71,11 +70,9 @@ namespace PRINONIA.Settings
             VariableAdd(SyneVio.Objects.Location.LocalUser, "", "DeskbarOpacity", "1", false);
             VariableAdd(SyneVio.Objects.Location.LocalUser, "", "DeskbarAutoCollapseExpand", "no", false);
 
-            workingArea = Screen.PrimaryScreen.WorkingArea;
             // Roster sits 30 pixels further left and 15 lower than the deskbar, e.g. 1675 and 50
             // on a 1920 wide area with top 0.
-            x = workingArea.Left + Screen.PrimaryScreen.WorkingArea.Width - 145 - 100;
-            workingArea = Screen.PrimaryScreen.WorkingArea;
+            x = workingArea.Left + workingArea.Width - 145 - 100;
             y = workingArea.Top + 50;
 
             VariableAdd(SyneVio.Objects.Location.LocalUser, "", "RosterLeft", Convert.ToInt32(x).ToString(), false);

@@ -563,8 +563,7 @@ namespace SyneVio.Connections
             }
             catch (SocketException e)
             {
-                // 10054 is the Winsock code for a connection reset by the peer.
-                if (e.ErrorCode == 10054)
+                if (e.ErrorCode == (int)SocketError.ConnectionReset)
                 {
                     string.Concat("Client ", AsteriskId, " Disconnected\n");
                 }
@@ -635,7 +634,6 @@ namespace SyneVio.Connections
         public void HandlePacket()
         {
             AsteriskPacket apacket = new AsteriskPacket(packetdata);
-            string message = apacket["Message"];
 
             switch (apacket["Message"])
             {
@@ -713,32 +711,28 @@ namespace SyneVio.Connections
                 case "Newchannel":
                     if (OnChannelStarted != null)
                     {
-                        CallStartedEventArgs cSEvent = new CallStartedEventArgs(apacket);
-                        OnChannelStarted(this, cSEvent);
+                        OnChannelStarted(this, new CallStartedEventArgs(apacket));
                     }
                     break;
 
                 case "Newexten":
                     if (OnCallNextPriority != null)
                     {
-                        CallNextPriorityEventArgs cNPEvent = new CallNextPriorityEventArgs(apacket);
-                        OnCallNextPriority(this, cNPEvent);
+                        OnCallNextPriority(this, new CallNextPriorityEventArgs(apacket));
                     }
                     break;
 
                 case "Newstate":
                     if (OnChannelStateChange != null)
                     {
-                        CallStateChangeEventArgs cStateEvent = new CallStateChangeEventArgs(apacket);
-                        OnChannelStateChange(this, cStateEvent);
+                        OnChannelStateChange(this, new CallStateChangeEventArgs(apacket));
                     }
                     break;
 
                 case "Hangup":
                     if (OnChannelHangup != null)
                     {
-                        CallHangupEventArgs cEvent = new CallHangupEventArgs(apacket);
-                        OnChannelHangup(this, cEvent);
+                        OnChannelHangup(this, new CallHangupEventArgs(apacket));
                     }
                     break;
 
@@ -754,8 +748,7 @@ namespace SyneVio.Connections
                 case "PeerStatus":
                     if (OnPeerStatusChange != null)
                     {
-                        PeerStatusChangeEventArgs peerEvent = new PeerStatusChangeEventArgs(apacket);
-                        OnPeerStatusChange(this, peerEvent);
+                        OnPeerStatusChange(this, new PeerStatusChangeEventArgs(apacket));
                     }
                     break;
             }

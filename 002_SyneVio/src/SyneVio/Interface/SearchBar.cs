@@ -149,7 +149,7 @@ namespace SyneVio.Interface
             // Reserves room for the close box only while it is visible; its VisibleChanged event
             // triggers this layout again.
             int CloseWidth = pbCloseBox.Visible ? 25 : 1;
-            tbSearch.Size = new Size(pbDial.Left - tbSearch.Left-CloseWidth, 20); ;
+            tbSearch.Size = new Size(pbDial.Left - tbSearch.Left-CloseWidth, 20);
 
             pbPRINONIALogo.Location = new Point(tbSearch.Left + tbSearch.Width / 2-  pbPRINONIALogo.Width/2, (Height / 2) - 9);
             pbCloseBox.Location = new Point(tbSearch.Right+2, 0);
@@ -256,7 +256,7 @@ namespace SyneVio.Interface
         {
             // These keys are marked handled so the text box does not act on them while the results
             // list does.
-            if (e.KeyValue == 38 || e.KeyValue == 40 || e.KeyValue == 39 || e.KeyValue == 14)
+            if (e.KeyCode == Keys.Up || e.KeyCode == Keys.Down || e.KeyCode == Keys.Right || e.KeyValue == 14)
                 e.Handled = true;
 
             if (tbSearch.Text != "")
@@ -404,7 +404,7 @@ namespace SyneVio.Interface
         /// An empty string means no rows matched, so the popup is hidden rather than rendered
         /// empty.
         /// </summary>
-        private void RenderMatchesSafely(object data)
+        private void RenderMatchesSafely(string data)
         {
             if (data != null && data != "")
             {

@@ -41,8 +41,7 @@ namespace SyneVio.Objects
 				{
 					if (ChildNodes.Item(i).GetType() == typeof(Variable))
 					{
-						Element element = (Element)ChildNodes.Item(i);
-                        Variable variable = (Variable)element;
+                        Variable variable = (Variable)ChildNodes.Item(i);
 						if (variable.Name == name)
 						{
                             //found it, ok lets continue processing this values updates
